@@ -1,0 +1,111 @@
+using System;
+using System.Xml;
+using System.Xml.Schema;
+using System.IO;
+
+namespace NFeGarlerex.Ferramentas
+{
+    /// <summary>
+    /// Small XML helpers on XmlDocument; malformed XML throws from LoadXml.
+    /// </summary>
+    internal class ManipulaXML
+    {
+        /// <summary>
+        /// Busca o conteúdo de uma tag cujo pai tenha o nome informado
+        /// </summary>
+        internal static string BuscaConteudoTag(string XML, string nomeTag, string nomePaiTag)
+        {
+            string filhoTag = "";
+            string conteudoTag = "";
+            var doc = new XmlDocument();
+            doc.PreserveWhitespace = true; // PARA PRESERVAR SEMPRE OS ESPAÇOS EM BRANCO AO SE MANIPULAR O DOCUMENTO
+
+            doc.LoadXml(XML);
+
+            XmlNodeList lista = doc.GetElementsByTagName(nomeTag);
+
+            foreach (XmlNode nodo in lista)
+            {
+                filhoTag = nodo.ParentNode.Name;
+                // Assumes the node has a child; an empty element has no LastChild and throws here,
+                // even if its parent does not match.
+                conteudoTag = nodo.LastChild.InnerText;
+                if (nomeTag == nodo.Name.ToString() && nomePaiTag == filhoTag)
+                    return conteudoTag;
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Validates the XML string against a single schema file and namespace; the first error
+        /// stops the load and is returned with its line and position.
+        /// </summary>
+        internal static bool ValidaXMLSchema(string pathSchemas, string namespaceXml, string Xml, out string msgRetorno, out int cStat)
+        {
+            msgRetorno = "XML válido!";
+            cStat = 0;
+            try
+            {
+                //Ler o XML
+                XmlReaderSettings NFeXmlSchema = new XmlReaderSettings();
+
+                //Namespace
+                NFeXmlSchema.Schemas.Add(namespaceXml, pathSchemas);
+
+                NFeXmlSchema.ValidationType = ValidationType.Schema;
+
+                XmlSchemaSet schemaSet = new XmlSchemaSet();
+                schemaSet.Add(namespaceXml, pathSchemas);
+
+                // Validation happens while reading; the schema set added to xmldoc does not
+                // trigger validation by itself.
+                XmlReader READERxml = XmlReader.Create(new StringReader(Xml), NFeXmlSchema);
+
+                XmlDocument xmldoc = new XmlDocument();
+
+                xmldoc.Schemas.Add(schemaSet);
+                xmldoc.Load(READERxml);
+
+
+            }
+            catch (XmlSchemaValidationException ex)
+            {
+                // Se o erro ocorreu durante o carregamento, LinePosition e LineNumber
+                // retornam as coordenadas no documento xml carregado.
+
+                // Usa as coordenadas do XMLSchemaException pra mostrar a posição e linha de erro
+                int linha = ex.LineNumber;
+                int posicao = ex.LinePosition;
+
+                msgRetorno = string.Format("{0} (linha {1} posição {2}).", ex.Message, linha, posicao);
+                cStat = (int)Ferramentas.ErrosMessagens.CodigoErros.ErroValidandoXML;
+                return false;
+            }
+            catch (Exception ex)
+            {
+                msgRetorno = ex.Message;
+                cStat = (int)Ferramentas.ErrosMessagens.CodigoErros.ErroValidandoXML;
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the inner text of the last child of the first tagInicioXml element, or an empty
+        /// string when the tag is absent.
+        /// </summary>
+        internal static string RemoveEnvelope(string XML, string tagInicioXml)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(XML);
+            XmlNodeList lista = doc.GetElementsByTagName(tagInicioXml);
+            string resultado = "";
+            if (lista.Count > 0)
+            {
+                resultado = lista.Item(0).LastChild.InnerText;
+            }
+            return resultado;
+        }
+
+    }
+}

@@ -1,0 +1,153 @@
+using NFeGarlerex.Servicos;
+using NFeLibrary.NFe;
+using System;
+
+namespace NFeGarlerex.Servicos
+{
+    /// <summary>
+    /// Sends the payment notice event, 112110 in the utility call name, and saves the returned XML.
+    /// </summary>
+    class NFeInformaPagtoEv
+    {
+        /// <summary>
+        /// Unlike the other two events, the environment is passed by value, and the save result
+        /// comes back in its own cStatGravacao.
+        /// </summary>
+        internal string NFeInformarPagtoEv(
+           string siglaWS, int tpAmb, string nomeCertificado, string versao, int tpAutor, string CNPJCPFAutor, string cOrgaoAutor,         //Entrada
+           string chaveNFe, string dhEvento, int nSeqEvento, string verAplic, string pathXMLRetEvento,                         //Entrada
+           out string msgResulGravacao, out int cStatGravacao, out string nProt, out string dProt, out string msgDados, out string msgRetWS, out int cStat, out string msgResult,          //Saída
+           string proxy, string usuario, string senha, string licenca)
+        {
+            siglaWS = siglaWS.Trim();
+            nomeCertificado = nomeCertificado.Trim();
+            versao = versao.Trim();
+            verAplic = verAplic.Trim();
+            chaveNFe = chaveNFe.Trim();
+            dhEvento = dhEvento.Trim();
+            proxy = proxy.Trim();
+            usuario = usuario.Trim();
+            senha = senha.Trim();
+            licenca = licenca.Trim();
+            // The author document is normalised before it is used for both the licence check and
+            // the event.
+            CNPJCPFAutor = NFeGarlerex.Ferramentas.TrataDados.TratarCNPJCPF(CNPJCPFAutor);
+
+            nProt = "";
+            dProt = "";
+            msgDados = "";
+            msgRetWS = "";
+            msgResult = "";
+            msgResulGravacao = "";
+            cStat = 0;
+            cStatGravacao = 0;
+
+            string vProc = "";
+
+            // This validator returns true to mean "stop", and msgResult then holds the reason.
+            if (ValidaInformarPagtoEv(
+                ref msgResult,
+                "NFeInformarPagtoEv:",
+                siglaWS, versao, chaveNFe, tpAmb, pathXMLRetEvento))
+            {
+                return "";
+            }
+
+            //Valida licença
+            if (!Ferramentas.ValidaLicenca.ValidarLicenca(licenca, tpAmb, Ferramentas.ValidaLicenca.Produto.NFeLibrary, out msgResult, out cStat, true, CNPJCPFAutor))
+            {
+                msgResult = "NFeInformarPagtoEv: " + msgResult;
+                return "";
+            }
+
+            // Only with an empty name is the certificate taken from the store. Its Subject becomes
+            // the name, and a cStat of -1 aborts with the message from the store lookup.
+            if (string.IsNullOrEmpty(nomeCertificado))
+            {
+                System.Security.Cryptography.X509Certificates.X509Certificate2 oCertif = NFeGarlerex.Ferramentas.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
+
+                if (cStat == -1)
+                {
+                    //Se retornou erro sai da função.
+                    return "";
+                }
+                else if (oCertif != null)
+                {
+                    nomeCertificado = oCertif.Subject;
+                }
+            }
+
+            NFe_Util_2G.Util Util = new NFe_Util_2G.Util();
+
+            vProc = Util.ev112110_informaPagto(siglaWS, tpAmb, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
+                                               dhEvento, nSeqEvento, verAplic, ref nProt, ref dProt, ref msgDados, ref msgRetWS,
+                                               ref cStat, ref msgResult, proxy, usuario, senha, licenca);
+
+            // Without both a reply and a protocol number, nothing is saved and dProt is cleared.
+            if (vProc == "" || nProt == "")
+            {
+                dProt = "";
+                return "";
+            }
+
+            // The reply is returned even when saving fails. cStatGravacao becomes -1 and
+            // msgResulGravacao holds the reason.
+            if (pathXMLRetEvento != "" && !NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgResulGravacao, vProc, pathXMLRetEvento))
+            {
+                cStatGravacao = -1;
+            }
+
+            return vProc;
+        }
+
+        /// <summary>
+        /// Returns true when the call must stop. chaveNFe must be non-null, because its Length is
+        /// read directly.
+        /// </summary>
+        private bool ValidaInformarPagtoEv(ref string msgResultado, string NOME_FUNCAO, string siglaWS,
+            string versao, string chaveNFe, int tipoAmbiente, string pathXMLRetEvento)
+        {
+
+            if (string.IsNullOrEmpty(siglaWS))
+            {
+                msgResultado = NOME_FUNCAO + " a sigla do WS (SP, SVRS, SCAN, SVAN, MG, etc) é obrigatória! Note que a sigla do WS não é necessariamente a sigla da UF. Se a UF não tiver servidor próprio, por exemplo a sigla será SVAN ou SVRS.";
+                return true;
+            }
+
+            if (string.IsNullOrEmpty(versao))
+            {
+                msgResultado = NOME_FUNCAO + " parâmetro 'versão' é obrigatório.";
+                return true;
+            }
+
+
+            if (chaveNFe.Length != 44)
+            {
+                msgResultado = NOME_FUNCAO + " a chave da NF-e está em branco, ou não possui 44 caracteres.";
+                return true;
+            }
+
+            if (tipoAmbiente != 1 && tipoAmbiente != 2)
+            {
+                msgResultado = NOME_FUNCAO + " o código de tipo de ambiente não é válida.";
+                return true;
+            }
+
+            //Verifica se o diretório de retorno foi informado e se existe.
+            if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
+            {
+                msgResultado = NOME_FUNCAO + " local onde o arquivo XML será salvo não foi informado ou não é válido.";
+                return false;
+            }
+
+            if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(pathXMLRetEvento)))
+            {
+                msgResultado = NOME_FUNCAO + " o diretório '" + System.IO.Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
+                return false;
+            }
+
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+
+namespace NFeGarlerex.Servicos
+{
+    /// <summary>
+    /// Validates an XML file with Util; tipoXML selects the kind of document.
+    /// </summary>
+    internal class ValidaXML
+    {
+        internal bool ValidarXML(int tipoXML, string arquivoPath, out string msgResultado, out int cStat, out string errosXML,
+            out int qtdeErros)
+        {
+            arquivoPath = arquivoPath.Trim();
+
+            msgResultado = "";
+            errosXML = "";
+            qtdeErros = 0;
+            cStat = 0;
+            // An empty path passes this check, so File.ReadAllText then throws on it.
+            if (!ValidarValidarXML(ref msgResultado, arquivoPath))
+                return false;
+
+            // Despite the name, pathXML holds the file contents, not a path.
+            string pathXML = File.ReadAllText(arquivoPath);
+
+            var util = new NFe_Util_2G.Util();
+            cStat = util.ValidaXML(pathXML, tipoXML, ref msgResultado, ref qtdeErros, ref errosXML);
+            return true;
+        }
+
+        /// <summary>
+        /// Rejects a missing directory or a missing .XML suffix; the file itself is not checked for
+        /// existence.
+        /// </summary>
+        private bool ValidarValidarXML(ref string msgResultado, string arquivoPath)
+        {
+            if (!string.IsNullOrEmpty(arquivoPath))
+            {
+                if (!Directory.Exists(Path.GetDirectoryName(arquivoPath)))
+                {
+                    msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
+                    return false;
+                }
+
+                if (!arquivoPath.ToUpper().EndsWith(".XML"))
+                {
+                    msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
+                    return false;
+                }
+            }
+            return true;
+        }
+    }//fim class
+}//fim namespace
