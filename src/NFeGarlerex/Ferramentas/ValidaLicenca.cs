@@ -14,7 +14,9 @@ namespace NFeGarlerex.Ferramentas
         {
             CTeLibrary = 1,
             NFSeLibrary = 4,
-            NFeLibrary = 3
+            NFeLibrary = 3,
+            DarumaFramework = 5,
+            AcronLibs = 6
         }
 
         internal class ValidaLicencaResultado
@@ -26,7 +28,7 @@ namespace NFeGarlerex.Ferramentas
 
         private const string hashRegistroWindows = "*Aj#82";
 
-        internal static bool ValidarLicenca(string licenca, int tipoAmbiente, Produto libraryOrigem, out string msgRetLiteral, out int cStat, bool consultaWS, String cnpjCpf)
+        internal static bool ValidarLicenca(string licenca, int tipoAmbiente, Produto libraryOrigem, out string msgRetLiteral, out int cStat, bool exibirErro, String cnpjCpf)
         {
             msgRetLiteral = "";
             cStat = 0;
@@ -37,7 +39,7 @@ namespace NFeGarlerex.Ferramentas
 
             if (cnpjCpf != "")
                 cnpjCpf = TrataDados.TratarCNPJCPF(cnpjCpf);
-            if (!consultaWS)
+            if (!exibirErro)
             {
                 return true;
             }

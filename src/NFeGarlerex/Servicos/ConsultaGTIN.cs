@@ -4,7 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net;
 using System.ServiceModel;
 using NFeGarlerex.Ferramentas;
-using NFeGarlerex.br.gov.rs.svrs.dfe.servico;
+using br.gov.rs.svrs.dfe.servico;
 
 namespace NFeGarlerex.Servicos
 {

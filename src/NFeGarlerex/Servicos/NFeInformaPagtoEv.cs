@@ -1,5 +1,4 @@
 using NFeGarlerex.Servicos;
-using NFeLibrary.NFe;
 using System;
 
 namespace NFeGarlerex.Servicos
