@@ -1,15 +1,51 @@
 // Stand-in for the outside library NFe_Util_2G (class Util): certificates, signing and hashing.
 // Only the members that src/ calls, with the signatures its callers need.
 using System;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml;
 
 namespace NFe_Util_2G
 {
     public partial class Util
     {
         // 1 call site(s): src/NFeGarlerex/Servicos/Assina.cs:47
+        // 5300 signed; 5301 the XML does not load; 5302 no element named tagAssinar; a certificate
+        // code of Certificados (> 5402) when the certificate is not found; 5303 it cannot sign.
         public string Assinar(string lerArquivo, string tagAssinar, string nomeCertificado, ref int cStat, ref string msgResultado)
         {
-            throw new NotImplementedException("Certificates, signing and hashing work through the stand-in");
+            X509Certificate2 certificado = Certificados.Resolver(ref nomeCertificado, out cStat, out msgResultado);
+            if (certificado == null)
+                return "";
+            var documento = new XmlDocument { PreserveWhitespace = true };
+            try
+            {
+                documento.LoadXml(lerArquivo);
+            }
+            catch (XmlException ex)
+            {
+                cStat = 5301;
+                msgResultado = "XML mal formado: " + ex.Message;
+                return "";
+            }
+            try
+            {
+                if (AssinaturaXml.Assinar(documento, tagAssinar, certificado) == 0)
+                {
+                    cStat = 5302;
+                    msgResultado = "A tag " + tagAssinar + " não foi encontrada no XML.";
+                    return "";
+                }
+            }
+            catch (CryptographicException ex)
+            {
+                cStat = 5303;
+                msgResultado = "Não foi possível assinar o XML: " + ex.Message;
+                return "";
+            }
+            cStat = 5300;
+            msgResultado = "XML assinado com sucesso.";
+            return documento.OuterXml;
         }
 
         // 1 call site(s): src/NFeGarlerex/Servicos/AssinaNFCE400.cs:53
