@@ -17,9 +17,8 @@ namespace NFeGarlerex.Servicos
             msgRetWS = "";
             cStat = 0;
 
-            // msgDados is still empty at this point, so the CNPJ read from its identificacao tag
-            // is taken from an empty document.
-            if (!ValidaLicenca.ValidarLicenca(licenca, tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out msgResultado, out cStat, true, ManipulaXML.BuscaConteudoTag(msgDados, "CNPJ", "identificacao")))
+            // There is no licensee CNPJ here: environment 2 passes, any other is refused.
+            if (!ValidaLicenca.ValidarLicenca(licenca, tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out msgResultado, out cStat, true, ""))
             {
                 return false;
             }
