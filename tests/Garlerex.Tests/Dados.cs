@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using NFe_DLL.Dll;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,6 +42,20 @@ namespace Garlerex.Tests
             string arquivo = Path.Combine(pasta, "nfe-" + nNF + ".xml");
             File.WriteAllText(arquivo, xml);
             return arquivo;
+        }
+
+        /// <summary>
+        /// Authorises a fresh test NF-e (in pasta) through NFeEnviar, synchronous, tpAmb 2: gives back its
+        /// key and the path of the nfeProc written; the NF-e file beside it ("nfe-*.xml") is then signed.
+        /// </summary>
+        internal static string NFeAutorizada(string pasta, out string chave)
+        {
+            string arquivo = NovaNFe(pasta, out chave), nfeProc = Path.Combine(pasta, chave + "-procNFe.xml");
+            INFeDLL dll = new NFeDLL();
+            dll.NFeEnviar("SP", arquivo, "4.00", out _, out _, out int cStat, out string msg, out _, out _, out _, "", "", "", "", nfeProc, Certificado);
+            if (cStat != 100)
+                throw new InvalidOperationException("NFeEnviar: " + cStat + " " + msg);
+            return nfeProc;
         }
 
         /// <summary>The access key's mod-11 check digit (weights 2..9 from the right).</summary>

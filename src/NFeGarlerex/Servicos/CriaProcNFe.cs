@@ -37,7 +37,7 @@ namespace NFeGarlerex.Servicos
                 // service code; on failure cStat is -1 and the returned text is an error message,
                 // not a UF.
                 siglaWS = this.PegaUfXMLEnvio(pathXMLNFeAssinado, out cStat);
-                if (cStat == -1) return false;
+                if (cStat == -1) { msgResultado = siglaWS; return false; }
             }
 
             if (string.IsNullOrEmpty(siglaWS))

@@ -206,7 +206,7 @@ namespace NFeGarlerex.Servicos
                         break;
                     case "modelo": vParams.modelo = valorXML.Trim(); break;
                     case "serie": vParams.serie = valorXML.Trim(); break;
-                    case "nrNFIn": vParams.nrNFIni = valorXML.Trim(); break;
+                    case "nrNFIni": vParams.nrNFIni = valorXML.Trim(); break;
                     case "nrNFFim": vParams.nrNFFim = valorXML.Trim(); break;
                     case "justificativa": vParams.justificativa = valorXML.Trim(); break;
                     case "proxy": vParams.proxy = valorXML.Trim(); break;
