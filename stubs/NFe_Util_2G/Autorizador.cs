@@ -83,10 +83,16 @@ namespace NFe_Util_2G
         {
             if (chave == null || chave.Length != 44 || chave.Any(c => c < '0' || c > '9'))
                 return 236;
+            return chave[43] - '0' == DigitoChave(chave) ? 0 : 236;
+        }
+
+        /// <summary>The access key's mod-11 check digit over its first 43 digits (weights 2 to 9 from the right).</summary>
+        internal static int DigitoChave(string chave)
+        {
             int soma = 0;
             for (int i = 0; i < 43; i++)
                 soma += (chave[42 - i] - '0') * (2 + i % 8);
-            return chave[43] - '0' == (soma % 11 < 2 ? 0 : 11 - soma % 11) ? 0 : 236;
+            return soma % 11 < 2 ? 0 : 11 - soma % 11;
         }
 
         /// <summary>252 when the request's tpAmb differs from the environment of the document it refers to; 0 otherwise.</summary>

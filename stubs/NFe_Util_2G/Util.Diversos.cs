@@ -218,8 +218,8 @@ namespace NFe_Util_2G
                     string id = inf.GetAttribute("Id");
                     if (!Regex.IsMatch(id, @"^NFe\d{44}$"))
                         erros.Add("infNFe: o atributo Id (" + id + ") deve ser 'NFe' seguido da chave de acesso de 44 dígitos.");
-                    else if (DigitoChave(id.Substring(3, 43)) != id[46] - '0')
-                        erros.Add("infNFe: o dígito verificador da chave de acesso " + id.Substring(3) + " não confere (o certo é " + DigitoChave(id.Substring(3, 43)) + ").");
+                    else if (Autorizador.DigitoChave(id.Substring(3)) != id[46] - '0')
+                        erros.Add("infNFe: o dígito verificador da chave de acesso " + id.Substring(3) + " não confere (o certo é " + Autorizador.DigitoChave(id.Substring(3)) + ").");
                 }
             }
             catch (XmlException ex)
@@ -230,16 +230,6 @@ namespace NFe_Util_2G
             errosXML = erros.Count == 0 ? "" : string.Join("\r\n", erros) + "\r\n";
             msgResultado = erros.Count == 0 ? "XML válido." : "XML inválido: " + erros.Count + " erro(s) encontrado(s).";
             return erros.Count == 0 ? 5500 : 5501;
-        }
-
-        /// <summary>The access key's mod-11 check digit (weights 2 to 9 from the right).</summary>
-        private static int DigitoChave(string chave43)
-        {
-            int soma = 0;
-            for (int i = 0; i < 43; i++)
-                soma += (chave43[42 - i] - '0') * (2 + i % 8);
-            int resto = soma % 11;
-            return resto < 2 ? 0 : 11 - resto;
         }
     }
 }
