@@ -113,6 +113,20 @@ namespace Garlerex.Tests
         }
 
         [Fact]
+        public void GerarPdfDANFE_rele_em_ANSI_o_arquivo_que_nao_e_UTF8()
+        {
+            INFeDLL dll = new NFeDLL();
+            string pasta = Dados.NovaPasta();
+            string nfe = Dados.NovaNFe(pasta, out _);
+            File.WriteAllText(nfe, File.ReadAllText(nfe).Replace("utf-8", "windows-1252").Replace("CLIENTE TESTE SA", "CLIENTE AÇÚCAR SA"), Encoding.GetEncoding(1252));
+            string pdf = Path.Combine(pasta, "danfe.pdf");
+
+            Assert.True(dll.GerarPdfDANFE(nfe, "", "S", "N", "N", "", "L", "[ARQUIVO=" + pdf + "]", out int cStat, out string msg));
+            Assert.Equal(7900, cStat);
+            Assert.Contains("CLIENTE AÇÚCAR SA", Encoding.GetEncoding(1252).GetString(File.ReadAllBytes(pdf)));
+        }
+
+        [Fact]
         public void GerarPdfDANFE_sem_arquivo_de_saida_xml_sem_nfe_ou_pasta_ausente()
         {
             INFeDLL dll = new NFeDLL();
