@@ -27,17 +27,22 @@ namespace NFeGarlerex.Servicos
             _params.CNPJCPFAutor = TrataDados.TratarCNPJCPF(_params.CNPJCPFAutor);
             _params.CNPJCPFAutorizado = TrataDados.TratarCNPJCPF(_params.CNPJCPFAutorizado);
 
-            // On a validation, certificate or licence failure the method returns false before line
-            // 737, so XmlvParams is not rewritten.
+            // On a validation, certificate or licence failure XmlvParams is rewritten and false returned.
             if (!ValidarEnviarAtorInter("NFeEnviarAtorInter:", ref _params.msgResultado, _params.versao, _params.tipoAmbiente, _params.CNPJCPFAutor, _params.chaveNFe, _params.CNPJCPFAutorizado, _params.tpAutor, _params.tpAutorizacao))
+            {
+                XmlvParams = ConverteToXML(_params);
                 return false;
+            }
 
             Util CFe = new Util();
 
             if (string.IsNullOrEmpty(_params.nomeCertificado))
             {
                 if (CFe.PegaNomeCertificado(ref _params.nomeCertificado, ref _params.msgResultado) > 5402)
+                {
+                    XmlvParams = ConverteToXML(_params);
                     return false;
+                }
             }
 
             #region Valida Licença de Uso
@@ -45,6 +50,7 @@ namespace NFeGarlerex.Servicos
             if (!ValidaLicenca.ValidarLicenca(_params.licenca, _params.tipoAmbiente, ValidaLicenca.Produto.NFeLibrary, out _params.msgResultado, out _params.cStat, true, _params.CNPJCPFAutor))
             {
                 _params.msgResultado = "NFeEnviarAtorInter: " + _params.msgResultado;
+                XmlvParams = ConverteToXML(_params);
                 return false;
             }
             #endregion

@@ -40,13 +40,12 @@ namespace Garlerex.Servicos.NFe
             vParams.retMsgRetGravacao = "";
             vParams.CNPJAutor = TrataDados.TratarCNPJCPF(vParams.CNPJAutor);
 
-            // Unlike the other events, the licence is checked here before the parameters. On
-            // licence failure XmlvParams is not rewritten, so the caller does not get MsgResultado
-            // back.
+            // Unlike the other events, the licence is checked here before the parameters.
             if (!ValidaLicenca.ValidarLicenca(vParams.Licenca, vParams.TipoAmbiente, ValidaLicenca.Produto.NFeLibrary,
                                out vParams.MsgResultado, out vParams.cStat, true, vParams.CNPJAutor))
             {
                 vParams.MsgResultado = "NFeEnviaIE: " + vParams.MsgResultado;
+                XmlvParams = ConverteToXML(vParams);
                 return false;
             }
 
