@@ -32,6 +32,13 @@ namespace NFe_Util_2G
             Distribuir(nota.Chave, "procNFe_v4.00.xsd", nfeProc, new[] { nota.Destinatario }.Concat(nota.AutXML));
         }
 
+        // The procEventoNFe of an event registered for a known NF-e goes to its emitter and recipient.
+        static partial void AoRegistrarEvento(EventoRegistrado evento, NFeAutorizada nota)
+        {
+            if (nota != null)
+                Distribuir(evento.Chave, "procEventoNFe_v1.00.xsd", evento.ProcEventoNFe, new[] { nota.Emitente, nota.Destinatario });
+        }
+
         /// <summary>Logs documento (of the NF-e chave, schema e.g. "procEventoNFe_v1.00.xsd") once for each party given (CNPJ or CPF; "" skipped), with the party's next NSU.</summary>
         internal static void Distribuir(string chave, string schema, string documento, IEnumerable<string> partes)
         {

@@ -52,9 +52,10 @@ namespace Garlerex.Tests
         public void NFeDistribuirDFe_entrega_as_NFe_do_destinatario_desde_o_NSU_0_e_137_depois_do_ultimo()
         {
             string pasta = Dados.NovaPasta(), destinatario = NovoCnpj();
-            string primeira = Autorizar(pasta, destinatario, out _), segunda = Autorizar(pasta, destinatario, out _);
-            // Once events are registered through NFeDLL: register one on the first NF-e here and expect a third
-            // docZip (schema procEventoNFe_v1.00.xsd, NSU 3) holding its procEventoNFe.
+            string primeira = Autorizar(pasta, destinatario, out string chave), segunda = Autorizar(pasta, destinatario, out _);
+            Assert.True(dll.EnviarCCe("SP", 2, Dados.Certificado, "1.00", out _, out _, out int cStatCCe, out _, chave, "Correção do endereço do destinatário", 1, DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:sszzz"),
+                out _, out _, out string cce, out _, out _, Path.Combine(pasta, "cce.xml"), "", "", "", "", 1));
+            Assert.Equal(135, cStatCCe);
 
             string retorno = dll.NFeDistribuirDFe("AN", 2, Dados.Certificado, "1.01", out string dados, out string retWS, out int cStat, out string msg, destinatario, "35", "000000000000000",
                 out string verAplic, out string dhResp, out string ultNSU, out string maxNSU, out _, out _, out int qtde, false, "", "", "", "");
@@ -64,20 +65,20 @@ namespace Garlerex.Tests
             Assert.Contains("<tpAmb>2</tpAmb><cUFAutor>35</cUFAutor><CNPJ>" + destinatario + "</CNPJ><distNSU><ultNSU>000000000000000</ultNSU></distNSU>", dados);
             Assert.NotEqual("", verAplic);
             Assert.NotEqual("", dhResp);
-            Assert.Equal(2, qtde);
-            Assert.Equal("000000000000002", ultNSU);
-            Assert.Equal("000000000000002", maxNSU);
+            Assert.Equal(3, qtde);
+            Assert.Equal("000000000000003", ultNSU);
+            Assert.Equal("000000000000003", maxNSU);
             XElement[] docs = XElement.Parse(retorno).Descendants(Ns + "docZip").ToArray();
-            Assert.Equal(new[] { "000000000000001", "000000000000002" }, docs.Select(d => (string)d.Attribute("NSU")));
-            Assert.All(docs, d => Assert.Equal("procNFe_v4.00.xsd", (string)d.Attribute("schema")));
-            Assert.Equal(new[] { SemDeclaracao(primeira), SemDeclaracao(segunda) }, docs.Select(d => SemDeclaracao(Descompactar(d))));
+            Assert.Equal(new[] { "000000000000001", "000000000000002", "000000000000003" }, docs.Select(d => (string)d.Attribute("NSU")));
+            Assert.Equal(new[] { "procNFe_v4.00.xsd", "procNFe_v4.00.xsd", "procEventoNFe_v1.00.xsd" }, docs.Select(d => (string)d.Attribute("schema")));
+            Assert.Equal(new[] { SemDeclaracao(primeira), SemDeclaracao(segunda), SemDeclaracao(cce) }, docs.Select(d => SemDeclaracao(Descompactar(d))));
 
             retorno = Distribuir(destinatario, ultNSU, out cStat, out msg, out ultNSU, out maxNSU, out qtde);
             Assert.Equal(137, cStat);
             Assert.Equal("NFeDistribuicaoDFe: falha na consulta de destinação: Nenhum documento localizado", msg);
             Assert.Equal(0, qtde);
-            Assert.Equal("000000000000002", ultNSU);
-            Assert.Equal("000000000000002", maxNSU);
+            Assert.Equal("000000000000003", ultNSU);
+            Assert.Equal("000000000000003", maxNSU);
             Assert.DoesNotContain("docZip", retorno);
         }
 
