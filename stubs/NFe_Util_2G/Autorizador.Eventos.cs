@@ -43,6 +43,7 @@ namespace NFe_Util_2G
             ["110111"] = (det, nota, eventos) => Valor(det, "nProt") == nota?.Protocolo ? 0 : 222,
             ["111500"] = (det, nota, eventos) => Valor(det, "nProt") == nota?.Protocolo ? 0 : 222,
             ["111501"] = (det, nota, eventos) => Valor(det, "nProt") == nota?.Protocolo ? 0 : 222,
+            ["110001"] = (det, nota, eventos) => Registrado(eventos, Valor(det, "tpEventoAut"), Valor(det, "nProtEvento")),
             ["110131"] = (det, nota, eventos) => Registrado(eventos, "110130", Valor(det, "nProtEvento")),
             ["110193"] = (det, nota, eventos) => Registrado(eventos, "110192", Valor(det, "nProtEvento")),
             ["110751"] = (det, nota, eventos) => Registrado(eventos, "110750", Valor(det, "nProtEvento")),

@@ -115,6 +115,12 @@ namespace NFeGarlerex.Servicos
                 return true;
             }
 
+            // indAceitacao must be the exact string "0" or "1".
+            if (indAceitacao != "0" && indAceitacao != "1")
+            {
+                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
+                return true;
+            }
             //if caminhoArquivo vazio
             if (string.IsNullOrEmpty(pathXMLRetEvento) || !pathXMLRetEvento.ToUpper().EndsWith(".XML"))
             {
@@ -126,12 +132,6 @@ namespace NFeGarlerex.Servicos
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
                 return false;
-            }
-            // indAceitacao must be the exact string "0" or "1".
-            if (indAceitacao != "0" && indAceitacao != "1")
-            {
-                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
-                return true;
             }
 
             return false;

@@ -192,6 +192,13 @@ namespace NFeGarlerex.Servicos
                 return true;
             }
 
+            // The comparison is exact string equality. "0" means refusal and "1" means acceptance,
+            // and anything else, including null or padded values, stops the call.
+            if (indAceitacao != "0" && indAceitacao != "1")
+            {
+                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
+                return true;
+            }
             // The extension test ignores case.
             if (String.IsNullOrEmpty(pathXMLRetEvento) || !(pathXMLRetEvento.ToUpper().EndsWith(".XML")))
             {
@@ -203,13 +210,6 @@ namespace NFeGarlerex.Servicos
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + System.IO.Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
                 return false;
-            }
-            // The comparison is exact string equality. "0" means refusal and "1" means acceptance,
-            // and anything else, including null or padded values, stops the call.
-            if (indAceitacao != "0" && indAceitacao != "1")
-            {
-                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
-                return true;
             }
             return false;
         }

@@ -190,6 +190,13 @@ namespace NFeGarlerex.Servicos
                 return true;
             }
 
+            // Only the exact strings "0" (refusal) and "1" (acceptance) pass. Null or padded
+            // values stop the call.
+            if (indAceitacao != "0" && indAceitacao != "1")
+            {
+                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
+                return true;
+            }
             // The ".XML" check is case-insensitive.
             if (String.IsNullOrEmpty(pathXMLRetEvento) || !(pathXMLRetEvento.ToUpper().EndsWith(".XML")))
             {
@@ -201,13 +208,6 @@ namespace NFeGarlerex.Servicos
             {
                 msgResultado = NOME_FUNCAO + " o diretório '" + System.IO.Path.GetDirectoryName(pathXMLRetEvento) + "' informado não foi localizado.";
                 return false;
-            }
-            // Only the exact strings "0" (refusal) and "1" (acceptance) pass. Null or padded
-            // values stop the call.
-            if (indAceitacao != "0" && indAceitacao != "1")
-            {
-                msgResultado = NOME_FUNCAO + " o indicador de concordância não é válida. Informe 0-Não aceite ou 1-Aceite.";
-                return true;
             }
             return false;
         }
