@@ -14,8 +14,6 @@ namespace NFe_Util_2G
 {
     public partial class Util
     {
-        private const string NsNFe = "http://www.portalfiscal.inf.br/nfe";
-
         // 1 call site(s): src/NFeGarlerex/Servicos/EnviaEmail.cs:46
         // Sends with System.Net.Mail. Recipients and BCCs are separated by ';' or ',', attachments
         // by ';'. 7100 sent; 7115 not sent (bad address, port or timeout, missing attachment, no
@@ -90,7 +88,7 @@ namespace NFe_Util_2G
                 return 7901;
             }
             var ns = new XmlNamespaceManager(documento.NameTable);
-            ns.AddNamespace("n", NsNFe);
+            ns.AddNamespace("n", Autorizador.Ns.NamespaceName);
             XmlNode inf = documento.SelectSingleNode("//n:infNFe", ns);
             if (inf == null)
             {
@@ -213,7 +211,7 @@ namespace NFe_Util_2G
             try
             {
                 documento.LoadXml(pathXML);
-                foreach (XmlElement inf in documento.GetElementsByTagName("infNFe", NsNFe))
+                foreach (XmlElement inf in documento.GetElementsByTagName("infNFe", Autorizador.Ns.NamespaceName))
                 {
                     string id = inf.GetAttribute("Id");
                     if (!Regex.IsMatch(id, @"^NFe\d{44}$"))
