@@ -109,7 +109,8 @@ namespace Garlerex.Tests
         public void NFeInfPerecimentoPerdaRouboFurtoCIFEv_com_NFeGerargPerecimentoCIF()
         {
             string g = dll.NFeGerargPerecimentoCIF(1, 10.5, 3, 2, "UN", 1.25, 0.75);
-            Assert.Contains("<vIBS>1.25</vIBS>", g);
+            Assert.Equal("<gPerecimento><nItem>1</nItem><vIBS>10.5</vIBS><vCBS>3</vCBS><gControleEstoque><qPerecimento>2</qPerecimento><uPerecimento>UN</uPerecimento>"
+                + "<vIBS>1.25</vIBS><vCBS>0.75</vCBS></gControleEstoque></gPerecimento>", g.Replace("\r", "").Replace("\n", "").Replace("  ", ""));
             Registrar(dll.NFeInfPerecimentoPerdaRouboFurtoCIFEv, 1, "112130", "Perecimento, perda, roubo ou furto durante o transporte contratado pelo fornecedor", g);
             Assert.Equal("NFeInfPerecimentoPerdaRouboFurtoCIFEv: parâmetro 'versão' é obrigatório.", Recusar(dll.NFeInfPerecimentoPerdaRouboFurtoCIFEv, g, versao: "  "));
         }

@@ -182,9 +182,8 @@ namespace NFeGarlerex.Servicos
             return false;
         }
         /// <summary>
-        /// Builds the gPerecimento fragment for a CIF event. Inside it, nItem and the first
-        /// vIBS/vCBS pair come first, then gControleEstoque, then the second pair. Element order
-        /// follows the argument order exactly.
+        /// Builds the gPerecimento fragment for a CIF event: nItem and the group's own vIBS/vCBS
+        /// pair, then gControleEstoque with qPerecimento, uPerecimento and the second pair.
         /// </summary>
         internal string NFeGerargPerecimentoCIF(int nItem, double vIBSgPerecimento , double vCBSgPerecimento,double qPerecimento,string uPerecimento,double vIBS,double vCBS)
         {
@@ -197,10 +196,10 @@ namespace NFeGarlerex.Servicos
                              new XElement("vCBS", vCBSgPerecimento),
                              new XElement("gControleEstoque",
                                  new XElement("qPerecimento", qPerecimento), // Quantidade perdida
-                                 new XElement("uPerecimento", uPerecimento) // unidade quantidade perdida
-                         ),
+                                 new XElement("uPerecimento", uPerecimento), // unidade quantidade perdida
                             new XElement("vIBS", vIBS),
                             new XElement("vCBS", vCBS)
+                         )
                          )
                      );
             // LINQ to XML writes doubles in invariant format, so 1.5 becomes "1.5" whatever the
