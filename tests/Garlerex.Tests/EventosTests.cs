@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -29,6 +30,15 @@ namespace Garlerex.Tests
         }
 
         private static string Campo(string parametros, string nome) => XElement.Parse(parametros).Element(nome).Value;
+
+        // Runs acao on a machine whose culture has comma decimals and a dot group separator.
+        private static void EmPtBR(Action acao)
+        {
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try { acao(); }
+            finally { CultureInfo.CurrentCulture = cultura; }
+        }
 
         private string Foto()
         {
@@ -169,6 +179,12 @@ namespace Garlerex.Tests
             parametros = entrada.Replace("<Versao>1.00</Versao>", "<Versao></Versao>");
             Assert.False(dll.EnviarIENFe(ref parametros));
             Assert.Equal("NFeEnviaIE: obrigatório informar a versão.", Campo(parametros, "MsgResultado"));
+
+            // A second attempt, with no XML declaration, its GPS values with a dot on a comma-decimal machine.
+            parametros = entrada.Substring(entrada.IndexOf("<Param>")).Replace("<SeqIENFe>1<", "<SeqIENFe>2<").Replace("<LatGPS>-23<", "<LatGPS>-23.5<").Replace("<LongGPS>-46<", "<LongGPS>-46.25<");
+            EmPtBR(() => Assert.True(dll.EnviarIENFe(ref parametros)));
+            Assert.Equal("135", Campo(parametros, "cStat"));
+            Assert.Contains("<latGPS>-23.500000</latGPS><longGPS>-46.250000</longGPS>", Campo(parametros, "RetXMLProtocoloAutorizado"));
 
             arquivo = Path.Combine(pasta, "canc-ie.xml");
             Assert.True(dll.CancelarEnvioIENFe("SP", 2, Dados.Certificado, "1.00", out _, out _, out int cStat, out _, Dados.CnpjEmitente, chave, dh, 1, "App1.0", prot, out string protCanc, out _, arquivo,

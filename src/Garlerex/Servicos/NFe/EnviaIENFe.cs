@@ -93,9 +93,14 @@ namespace Garlerex.Servicos.NFe
             }
             else
             { 
-                // DateTime.Parse uses the current culture and throws FormatException on text it
-                // cannot read.
-                time =  DateTime.Parse(vParams.DhEvento).ToString("yyyy-MM-ddTHH:mm:sszzz");
+                // DateTime.TryParse uses the current culture; text it cannot read stops the call.
+                if (!DateTime.TryParse(vParams.DhEvento, out DateTime dhEvento))
+                {
+                    vParams.MsgResultado = "NFeEnviaIE: a data hora do evento (DhEvento) informada não é válida.";
+                    XmlvParams = ConverteToXML(vParams);
+                    return false;
+                }
+                time =  dhEvento.ToString("yyyy-MM-ddTHH:mm:sszzz");
             }
 
             vParams.retXMLProtocoloAutorizado = util.EnviaIENFe(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao,
@@ -190,10 +195,8 @@ namespace Garlerex.Servicos.NFe
 
             XmlDocument XmlRetorno = new XmlDocument {PreserveWhitespace = true, XmlResolver = null};
             XmlRetorno.LoadXml(paramsXml);
-            // The root is taken as the sibling after the first node, which assumes the text starts
-            // with an XML declaration. Without one, FirstChild is the root itself and this points
-            // past it.
-            XmlNode root = XmlRetorno.FirstChild.NextSibling;
+            // The root element is read whether or not an XML declaration comes before it.
+            XmlNode root = XmlRetorno.DocumentElement;
             for (int i = 0; i < root.ChildNodes.Count; i++)
             {
                 NodeName = root.ChildNodes[i].Name.ToString();
@@ -260,13 +263,13 @@ namespace Garlerex.Servicos.NFe
                         vRetParams.Justificativa = NodeText.Trim();
                         break;
                     case "LatGPS":
-                        // double.TryParse uses the current culture, so the decimal separator of
-                        // the GPS values depends on the machine's settings.
-                        if (!double.TryParse(NodeText, out p)) break;
+                        // The GPS values are read with a dot or a comma as the decimal separator,
+                        // whatever the machine's culture.
+                        if (!double.TryParse(NodeText.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out p)) break;
                         vRetParams.LatGPS = p;
                         break;
                     case "LongGPS":
-                        if (!double.TryParse(NodeText, out p)) break;
+                        if (!double.TryParse(NodeText.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out p)) break;
                         vRetParams.LongGPS = p;
                         break;
                     case "NroProtocolo":
