@@ -162,6 +162,11 @@ namespace Garlerex.Tests
             Assert.Equal(5501, cStat);
             Assert.Equal(1, qtde);
             Assert.Contains("dígito verificador", erros);
+
+            Assert.False(dll.ValidarXML(1, " ", out msg, out _, out _, out _));
+            Assert.Equal("NFeValidaXML: arquivo '' não localizado!", msg);
+            Assert.False(dll.ValidarXML(1, Path.Combine(pasta, "ausente.XML"), out msg, out _, out _, out _));
+            Assert.Equal("NFeValidaXML: arquivo '" + Path.Combine(pasta, "ausente.XML") + "' não localizado!", msg);
         }
 
         [Fact]
@@ -249,9 +254,11 @@ namespace Garlerex.Tests
                 ["data_situacao"] = "01/01/2020",
                 ["atividade_principal"] = new ArrayList { new Dictionary<string, object> { ["code"] = "62.01-5-01", ["text"] = "Desenvolvimento" } },
                 ["simples"] = new Dictionary<string, object> { ["optante"] = false },
+                ["telefones"] = new ArrayList { "(11) 5555-0000" },
             };
             Dictionary<string, object> padrao = new PadronizaJSon().PadronizaNomeNoJson(original);
-            Assert.Equal(new[] { "sDataSituacao", "sAtividadePrincipal", "sSimples" }, padrao.Keys);
+            Assert.Equal(new[] { "sDataSituacao", "sAtividadePrincipal", "sSimples", "sTelefones" }, padrao.Keys);
+            Assert.Equal("(11) 5555-0000", ((ArrayList)padrao["sTelefones"])[0]);
             Assert.Equal("62.01-5-01", ((Dictionary<string, object>)((ArrayList)padrao["sAtividadePrincipal"])[0])["sCode"]);
             Assert.Equal(false, ((Dictionary<string, object>)padrao["sSimples"])["sOptante"]);
 

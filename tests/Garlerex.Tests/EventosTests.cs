@@ -215,6 +215,12 @@ namespace Garlerex.Tests
             Assert.Equal("", dll.NFeEnviarCENFE(ref parametros));
             Assert.Equal("NFeEnviaCEe: obrigatório informar o número sequencial do evento nroCENFe.", Campo(parametros, "MsgResultado"));
 
+            // A second proof, with a line break after the declaration, its GPS values with a dot on a comma-decimal machine.
+            parametros = entrada.Replace("?><Param>", "?>\n<Param>").Replace("<NroCENFe>1<", "<NroCENFe>2<").Replace("<LatGPS>-23<", "<LatGPS>-23.5<").Replace("<LongGPS>-46<", "<LongGPS>-46.25<");
+            EmPtBR(() => vProc = dll.NFeEnviarCENFE(ref parametros));
+            Assert.Equal("135", Campo(parametros, "cStat"));
+            Assert.Contains("<latGPS>-23.500000</latGPS><longGPS>-46.250000</longGPS>", vProc);
+
             arquivo = Path.Combine(pasta, "canc-ce.xml");
             vProc = dll.NFeEnviarCancCENFe("SP", 2, Dados.Certificado, "1.00", out _, out _, out int cStat, out _, chave, dh, 1, "App1.0", prot, out string protCanc, out _, "", "", "", "", arquivo);
             Assert.Equal(135, cStat);
@@ -241,6 +247,9 @@ namespace Garlerex.Tests
             Assert.Contains("<nProt>" + Campo(parametros, "NroProtocolo") + "</nProt>", xml);
 
             parametros = entrada.Replace("<TpAutorizacao>1</TpAutorizacao>", "<TpAutorizacao>2</TpAutorizacao>");
+            Assert.False(dll.NFeEnviarAtorInter(ref parametros));
+            Assert.StartsWith("NFeEnviarAtorInter: Tipo de autorização informado não é válido.", Campo(parametros, "MsgResultado"));
+            // Its own output, which has no XML declaration, reads back the same.
             Assert.False(dll.NFeEnviarAtorInter(ref parametros));
             Assert.StartsWith("NFeEnviarAtorInter: Tipo de autorização informado não é válido.", Campo(parametros, "MsgResultado"));
 
@@ -274,6 +283,11 @@ namespace Garlerex.Tests
             Assert.Equal(xml, File.ReadAllText(arquivo));
             Assert.Contains("<descEvento>Pedido de Prorrogacao</descEvento><nProt>" + nProt + "</nProt>" + itens + "</detEvento>", xml);
 
+            // Its own output, which has no XML declaration, without chaveNFe.
+            string semChave = Regex.Replace(parametros, "<chaveNFe>.*</chaveNFe>", "");
+            Assert.False(dll.EnviarPedProrrog(ref semChave));
+            Assert.Equal("NFeEnviaPedProrrog: a chave da NF-e está em branco, ou não possui 44 caracteres.", Campo(semChave, "msgResultado"));
+
             arquivo = Path.Combine(pasta, "canc-prorrog.xml");
             parametros = Param("SiglaWS", "SP", "TipoAmbiente", "2", "NomeCertificado", Dados.Certificado, "Versao", "1.00", "ChaveNFe", chave, "TpEvento", "111502",
                 "IdPedidoCancelado", "ID111500" + chave + "01", "nProtocolo", prot, "TextoAcentuado", "1", "NroSeq", "1", "DataEvento", dh, "ArquivoRetorno", arquivo);
@@ -282,6 +296,14 @@ namespace Garlerex.Tests
             xml = Campo(parametros, "XMLRetorno");
             Assert.Equal(xml, File.ReadAllText(arquivo));
             Assert.Contains("<descEvento>Cancelamento de Pedido de Prorrogação</descEvento><idPedidoCancelado>ID111500" + chave + "01</idPedidoCancelado><nProt>" + prot + "</nProt>", xml);
+
+            // Its own output, which has no XML declaration, without ChaveNFe; then an input without nProtocolo.
+            semChave = Regex.Replace(parametros, "<ChaveNFe>.*</ChaveNFe>", "");
+            Assert.False(dll.EnviarCancPedProrrog(ref semChave));
+            Assert.Equal("NFeEnviaCancPedProrrog: a chave da NF-e está em branco, ou não possui 44 caracteres.", Campo(semChave, "MsgResultado"));
+            string semProtocolo = Regex.Replace(parametros, "<nProtocolo>.*</nProtocolo>", "");
+            Assert.False(dll.EnviarCancPedProrrog(ref semProtocolo));
+            Assert.Equal("NFeEnviaCancPedProrrog: a parâmetro snProt está em branco, ou não possui 15 caracteres.", Campo(semProtocolo, "MsgResultado"));
         }
 
         [Fact]

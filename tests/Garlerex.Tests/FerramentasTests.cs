@@ -32,6 +32,12 @@ namespace Garlerex.Tests
         }
 
         [Fact]
+        public void BuscaConteudoTag_passa_pela_tag_vazia_de_outro_pai()
+        {
+            Assert.Equal(Dados.CnpjEmitente, ManipulaXML.BuscaConteudoTag("<NFe><dest><CNPJ/></dest><emit><CNPJ>" + Dados.CnpjEmitente + "</CNPJ></emit></NFe>", "CNPJ", "emit"));
+        }
+
+        [Fact]
         public void Licenca_passa_em_homologacao_e_recusa_producao_sem_servico()
         {
             Assert.True(ValidaLicenca.ValidarLicenca("", 2, ValidaLicenca.Produto.NFeLibrary, out string msg, out int cStat, true, Dados.CnpjEmitente));

@@ -17,9 +17,9 @@ namespace Garlerex.Tests
             return cStat;
         }
 
-        private string Inutilizar(string pasta, string serie, long inicio, long fim)
+        private string Inutilizar(string pasta, string serie, long inicio, long fim, string aposDeclaracao = "")
         {
-            string parametros = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Param><siglaWS>SP</siglaWS><tipoAmbiente>2</tipoAmbiente><nomeCertificado>" + Dados.Certificado
+            string parametros = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + aposDeclaracao + "<Param><siglaWS>SP</siglaWS><tipoAmbiente>2</tipoAmbiente><nomeCertificado>" + Dados.Certificado
                 + "</nomeCertificado><cdEstado>35</cdEstado><ano>26</ano><cnpj>" + Dados.CnpjEmitente + "</cnpj><modelo>55</modelo><serie>" + serie + "</serie><nrNFIni>" + inicio
                 + "</nrNFIni><nrNFFim>" + fim + "</nrNFFim><justificativa>Falha na sequencia de numeracao</justificativa><diretorioXML>" + pasta + "/</diretorioXML><versao>4.00</versao></Param>";
             Assert.True(dll.InutilizarNroNF(ref parametros));
@@ -147,6 +147,7 @@ namespace Garlerex.Tests
             Assert.Matches(@"<cStat>102</cStat>.*<nProt>135\d{12}</nProt></infInut></retInutNFe></procInutNFe>$", procInut);
 
             Assert.Contains("<cStat>256</cStat>", Inutilizar(pasta, "9", 105, 120));
+            Assert.Contains("<cStat>102</cStat>", Inutilizar(pasta, "9", 200, 209, "\n"));
             Dados.NFeAutorizada(pasta, out string chave);
             long numero = long.Parse(chave.Substring(25, 9));
             Assert.Contains("<cStat>241</cStat>", Inutilizar(pasta, "1", numero, numero));

@@ -27,9 +27,8 @@ namespace NFeGarlerex.Ferramentas
             foreach (XmlNode nodo in lista)
             {
                 filhoTag = nodo.ParentNode.Name;
-                // Assumes the node has a child; an empty element has no LastChild and throws here,
-                // even if its parent does not match.
-                conteudoTag = nodo.LastChild.InnerText;
+                // An empty element has no LastChild, so its content is "".
+                conteudoTag = nodo.LastChild?.InnerText ?? "";
                 if (nomeTag == nodo.Name.ToString() && nomePaiTag == filhoTag)
                     return conteudoTag;
             }
@@ -92,7 +91,7 @@ namespace NFeGarlerex.Ferramentas
 
         /// <summary>
         /// Returns the inner text of the last child of the first tagInicioXml element, or an empty
-        /// string when the tag is absent.
+        /// string when the tag is absent or empty.
         /// </summary>
         internal static string RemoveEnvelope(string XML, string tagInicioXml)
         {
@@ -102,7 +101,7 @@ namespace NFeGarlerex.Ferramentas
             string resultado = "";
             if (lista.Count > 0)
             {
-                resultado = lista.Item(0).LastChild.InnerText;
+                resultado = lista.Item(0).LastChild?.InnerText ?? "";
             }
             return resultado;
         }

@@ -28,13 +28,13 @@ namespace NFeGarlerex.Ferramentas
                 else if (valorChave is ArrayList)
                 {
                     // Entries are replaced inside the original ArrayList, so the caller's input
-                    // changes as well. An entry that is not a dictionary throws an
-                    // InvalidCastException.
+                    // changes as well. An entry that is not a dictionary is kept as it is.
                     ArrayList listaChaves = (ArrayList)valorChave;
                     Dictionary<string, object> dic = new Dictionary<string, object>();
 
                     for (int x = 0; x < listaChaves.Count; x++)
                     {
+                        if (!(listaChaves[x] is Dictionary<string, object>)) continue;
                         dic = (Dictionary<string, object>)listaChaves[x];
                         dic = PadronizaNomeNoJson(dic);
                         listaChaves[x] = dic;

@@ -53,8 +53,8 @@ namespace NFeGarlerex.Servicos
         /// </summary>
         internal bool EnviarCancPedProrrog(ref string XmlvParams)
         {
-            // Elements absent from the input leave string fields null, and the validator below
-            // then throws on ChaveNFe.Length or nProt.Length.
+            // Elements absent from the input leave string fields null; the validator below
+            // rejects a null ChaveNFe or nProt with its message.
             tParams vParams = this.TraformarStringXmlToStruct(XmlvParams);
 
             //Valida parâmetros passados
@@ -129,7 +129,7 @@ namespace NFeGarlerex.Servicos
                 msgResultado = "NFeEnviaCancPedProrrog: o diretorio informado no parâmetro 'sArquivoRetorno' não é válido ou não foi informado.";
                 return true;
             }
-            if (chaveNFe.Length != 44)
+            if (string.IsNullOrEmpty(chaveNFe) || chaveNFe.Length != 44)
             {
                 msgResultado = "NFeEnviaCancPedProrrog: a chave da NF-e está em branco, ou não possui 44 caracteres.";
                 return true;
@@ -155,7 +155,7 @@ namespace NFeGarlerex.Servicos
                 msgResultado = "NFeEnviaCancPedProrrog: o parâmetro iTextoAcentuado deve ser 0 (texto não acentuado) ou 1 (texto acentuado).";
                 return true;
             }
-            if (nProt.Length != 15)
+            if (string.IsNullOrEmpty(nProt) || nProt.Length != 15)
             {
                 msgResultado = "NFeEnviaCancPedProrrog: a parâmetro snProt está em branco, ou não possui 15 caracteres.";
                 return true;
@@ -171,9 +171,8 @@ namespace NFeGarlerex.Servicos
             // names match no case and they are skipped.
             doc.PreserveWhitespace = true;
             doc.LoadXml(paramsXml);
-            // Assumes an XML declaration (or some other node) comes before the root element;
-            // without one NextSibling is not the root.
-            XmlNode rootNode = doc.FirstChild.NextSibling;
+            // The root element is read whether or not an XML declaration comes before it.
+            XmlNode rootNode = doc.DocumentElement;
             string nodeName, nodeValue;
             int nodeValueAux;
             for (int i = 0; i < rootNode.ChildNodes.Count; i++)
@@ -275,8 +274,8 @@ namespace NFeGarlerex.Servicos
 
         private string ConverteToXML(tParams vParams)
         {
-            // XDocument.ToString emits no XML declaration, so this output fed straight back into
-            // TraformarStringXmlToStruct would have its root's NextSibling be null.
+            // XDocument.ToString emits no XML declaration; TraformarStringXmlToStruct reads this
+            // output back all the same.
             return new XDocument(
                        new XElement("Param",
                            new XElement("SiglaWS", vParams.SiglaWS),

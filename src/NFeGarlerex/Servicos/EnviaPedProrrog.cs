@@ -102,8 +102,7 @@ namespace NFeGarlerex.Servicos
         }
         /// <summary>
         /// The result is inverted: true means invalid. Only the first failing rule sets
-        /// msgResultado. chaveNFe and nProt must not be null, because their Length is read
-        /// directly.
+        /// msgResultado. A null chaveNFe or nProt is rejected like a blank one.
         /// </summary>
         private Boolean ValidarEnviarPedProrrog(ref string msgResultado, string siglaWS, string versao, Int32 tipoAmbiente, string pathXMLAutorizado, string chaveNFe,  string tpEvento, Int32 nSeqEvento, Int32 textoAcentuado, string nProt, string itensPedido)
         {
@@ -129,7 +128,7 @@ namespace NFeGarlerex.Servicos
                 msgResultado = "NFeEnviaPedProrrog: o diretorio informado no parâmetro 'sArquivoRetorno' não é válido ou não foi informado.";
                 return true;
             }
-            if (chaveNFe.Length != 44)
+            if (string.IsNullOrEmpty(chaveNFe) || chaveNFe.Length != 44)
             {
                 msgResultado = "NFeEnviaPedProrrog: a chave da NF-e está em branco, ou não possui 44 caracteres.";
                 return true;
@@ -150,7 +149,7 @@ namespace NFeGarlerex.Servicos
                 msgResultado = "NFeEnviaPedProrrog: o parâmetro iTextoAcentuado deve ser 0 (texto não acentuado) ou 1 (texto acentuado).";
                 return true;
             }
-            if (nProt.Length != 15)
+            if (string.IsNullOrEmpty(nProt) || nProt.Length != 15)
             {
                 msgResultado = "NFeEnviaPedProrrog: a parâmetro snProt está em branco, ou não possui 15 caracteres.";
                 return true;
@@ -182,9 +181,8 @@ namespace NFeGarlerex.Servicos
             dadosXML.PreserveWhitespace = true;
             dadosXML.LoadXml(paramsXml);
 
-            // The root is taken as the document's second node, so the input is expected to start
-            // with an XML declaration followed directly by the root element.
-            XmlNode no = dadosXML.FirstChild.NextSibling;
+            // The root element is read whether or not an XML declaration comes before it.
+            XmlNode no = dadosXML.DocumentElement;
 
             for (int i = 0; i < no.ChildNodes.Count; i++)
             {

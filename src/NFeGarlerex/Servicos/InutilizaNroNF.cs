@@ -183,7 +183,7 @@ namespace NFeGarlerex.Servicos
             XmlDocument dadosXML = new XmlDocument() { PreserveWhitespace = true };
             dadosXML.LoadXml(paramsXml);
 
-            XmlNode no = dadosXML.FirstChild.NextSibling;
+            XmlNode no = dadosXML.DocumentElement;
 
             for (int i = 0; i < no.ChildNodes.Count; i++)
             {

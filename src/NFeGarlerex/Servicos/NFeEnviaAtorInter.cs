@@ -185,14 +185,12 @@ namespace NFeGarlerex.Servicos
             tParams tDados = new tParams();
 
             XmlDocument doc = new XmlDocument();
-            // With whitespace preserved, a whitespace node between the declaration and the root
-            // would become FirstChild.NextSibling.
             doc.PreserveWhitespace = true;
             doc.LoadXml(paramsXml);
 
-            // The root is taken as the second top-level node, so the input must begin with exactly
-            // one node, such as an XML declaration, before the root element.
-            XmlNode rootNode = doc.FirstChild.NextSibling;
+            // The root element is read whether or not an XML declaration or whitespace comes
+            // before it.
+            XmlNode rootNode = doc.DocumentElement;
             // Unknown element names are ignored, and matching is case-sensitive. A repeated
             // element lets the last one win. An int element that fails to parse leaves the field
             // at 0.

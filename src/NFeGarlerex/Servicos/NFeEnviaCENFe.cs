@@ -179,9 +179,8 @@ namespace NFeGarlerex.Servicos
         }
 
         /// <summary>
-        /// The root element must directly follow the first node, normally the XML declaration.
-        /// PreserveWhitespace keeps any whitespace or comment between them as nodes, which would
-        /// then be read instead of the root.
+        /// The root element is read whether or not an XML declaration, whitespace or a comment
+        /// comes before it.
         /// </summary>
         private tParams TraformarStringXmlToStruct(string paramsXml)
         {
@@ -193,7 +192,7 @@ namespace NFeGarlerex.Servicos
             XmlDocument xDoc = new XmlDocument();
             xDoc.PreserveWhitespace = true;
             xDoc.LoadXml(paramsXml);
-            XmlNode nodeB = xDoc.FirstChild.NextSibling;
+            XmlNode nodeB = xDoc.DocumentElement;
 
             for (int i = 0; i < nodeB.ChildNodes.Count; i++)
             {
@@ -249,13 +248,13 @@ namespace NFeGarlerex.Servicos
                     case "xNome":
                         vParams.xNome = valor.Trim();
                         break;
-                    // double.TryParse uses the current culture, so the decimal separator accepted
-                    // depends on the machine settings.
+                    // A dot or a comma is accepted as the decimal separator, whatever the machine
+                    // settings.
                     case "LatGPS":
-                        if (double.TryParse(valor, out doublevalor)) vParams.LatGPS = doublevalor;
+                        if (double.TryParse(valor.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out doublevalor)) vParams.LatGPS = doublevalor;
                         break;
                     case "LongGPS":
-                        if (double.TryParse(valor, out doublevalor)) vParams.LongGPS = doublevalor;
+                        if (double.TryParse(valor.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out doublevalor)) vParams.LongGPS = doublevalor;
                         break;
                     // The element name differs from the field name, and ConverteToXML writes it
                     // back under the same name.

@@ -17,7 +17,6 @@ namespace NFeGarlerex.Servicos
             errosXML = "";
             qtdeErros = 0;
             cStat = 0;
-            // An empty path passes this check, so File.ReadAllText then throws on it.
             if (!ValidarValidarXML(ref msgResultado, arquivoPath))
                 return false;
 
@@ -30,8 +29,8 @@ namespace NFeGarlerex.Servicos
         }
 
         /// <summary>
-        /// Rejects a missing directory or a missing .XML suffix; the file itself is not checked for
-        /// existence.
+        /// Rejects a missing directory, a missing .XML suffix, or a file that does not exist (an
+        /// empty path included).
         /// </summary>
         private bool ValidarValidarXML(ref string msgResultado, string arquivoPath)
         {
@@ -48,6 +47,11 @@ namespace NFeGarlerex.Servicos
                     msgResultado = "NFeValidaXML: local informado no parâmetro sXMLNFeAssinado não é válido (" + arquivoPath + ").";
                     return false;
                 }
+            }
+            if (!File.Exists(arquivoPath))
+            {
+                msgResultado = "NFeValidaXML: arquivo '" + arquivoPath + "' não localizado!";
+                return false;
             }
             return true;
         }
