@@ -166,9 +166,11 @@ namespace NFe_Util_2G
         }
 
         // 1 call site(s): src/NFe_DLL/Dll/NFeDLL.cs:157
-        // The NF-e got a protocol: returns the nfeProc (NFe + protNFe), NFAssinada = the signed NF-e, cStat,
-        // msgResultado and dhProtocolo from the protNFe. Rejected: "" with the rejection's cStat and xMotivo
-        // (the NF-e's or the batch's), Assinar's code (5301-5303) or the certificate's code. nroRecibo: none.
+        // The NF-e got a protocol: returns the nfeProc (NFe + protNFe), also in NFAssinada (the caller writes it
+        // to the authorised file and over the input for 100/110/150/301/302), cStat, msgResultado and
+        // dhProtocolo from the protNFe. Rejected: "" with NFAssinada = the signed NF-e, the rejection's cStat
+        // and xMotivo (the NF-e's or the batch's), Assinar's code (5301-5303) or the certificate's code.
+        // nroRecibo: none.
         public string EnviaNFSincrono(string siglaWS, string arquivoXML, string nomeCertificado, string versao, out string msgDados, out string msgRetWS, out int cStat, out string msgResultado, out string nroRecibo, out string dhProtocolo, out string NFAssinada, string proxy, string usuarioProxy, string senha, string licenca)
         {
             msgDados = msgRetWS = msgResultado = nroRecibo = dhProtocolo = NFAssinada = "";
@@ -180,7 +182,10 @@ namespace NFe_Util_2G
             cStat = int.Parse(Valor(infProt, "cStat"));
             msgResultado = Valor(infProt, "xMotivo");
             dhProtocolo = Valor(infProt, "dhRecbto");
-            return Valor(infProt, "nProt") == "" ? "" : NfeProc(NFAssinada, infProt.Parent);
+            if (Valor(infProt, "nProt") == "")
+                return "";
+            NFAssinada = NfeProc(NFAssinada, infProt.Parent);
+            return NFAssinada;
         }
 
         // 1 call site(s): src/NFeGarlerex/Servicos/InutilizaNroNF.cs:98

@@ -46,7 +46,7 @@ namespace Garlerex.Tests
 
         /// <summary>
         /// Authorises a fresh test NF-e (in pasta) through NFeEnviar, synchronous, tpAmb 2: gives back its
-        /// key and the path of the nfeProc written; the NF-e file beside it ("nfe-*.xml") is then signed.
+        /// key and the path of the nfeProc written; the NF-e file beside it ("nfe-*.xml") then holds the nfeProc too.
         /// </summary>
         internal static string NFeAutorizada(string pasta, out string chave)
         {
@@ -57,6 +57,9 @@ namespace Garlerex.Tests
                 throw new InvalidOperationException("NFeEnviar: " + cStat + " " + msg);
             return nfeProc;
         }
+
+        /// <summary>The signed NF-e inside an nfeProc, as it was sent.</summary>
+        internal static string NFeDoProc(string nfeProc) => Regex.Match(nfeProc, "<NFe .*</NFe>", RegexOptions.Singleline).Value;
 
         /// <summary>The access key's mod-11 check digit (weights 2..9 from the right).</summary>
         internal static string DigitoChave(string k43)

@@ -27,10 +27,10 @@ namespace Garlerex.Tests
         }
 
         [Fact]
-        public void NFeEnviar_sincrono_grava_o_nfeProc_e_a_NFe_assinada()
+        public void NFeEnviar_sincrono_grava_o_nfeProc_no_autorizado_e_na_entrada()
         {
             string pasta = Dados.NovaPasta(), arquivo = Dados.NovaNFe(pasta, out string chave), autorizado = Path.Combine(pasta, "aut.xml");
-            string retorno = dll.NFeEnviar("SP", arquivo, "4.00", out string dados, out _, out int cStat, out string msg, out _, out string dh, out string assinada, "", "", "", "", autorizado, Dados.Certificado);
+            string retorno = dll.NFeEnviar("SP", arquivo, "4.00", out string dados, out _, out int cStat, out string msg, out _, out string dh, out string tMed, "", "", "", "", autorizado, Dados.Certificado);
 
             Assert.Equal(100, cStat);
             Assert.Equal("Autorizado o uso da NF-e", msg);
@@ -38,8 +38,13 @@ namespace Garlerex.Tests
             Assert.Equal(retorno, File.ReadAllText(autorizado));
             Assert.StartsWith("<?xml version=\"1.0\" encoding=\"UTF-8\"?><nfeProc", retorno);
             Assert.Matches("<chNFe>" + chave + "</chNFe><dhRecbto>" + Regex.Escape(dh) + "</dhRecbto><nProt>135" + DateTime.Now.ToString("yy") + @"\d{10}</nProt>", retorno);
-            Assert.Equal(assinada, File.ReadAllText(arquivo));
-            Assert.Contains("<Signature", assinada);
+            Assert.Equal(retorno, tMed);
+            Assert.Equal(retorno, File.ReadAllText(arquivo));
+            Assert.Contains("<Signature", Dados.NFeDoProc(retorno));
+
+            Enviar(arquivo, "", out retorno, out msg);
+            Assert.Equal("Erro", retorno);
+            Assert.Equal("NFeEnviar: o caminho informado no parâmetro 'sArquivoAutorizado' não é válido! ()", msg);
         }
 
         [Fact]
@@ -73,7 +78,8 @@ namespace Garlerex.Tests
         {
             string pasta = Dados.NovaPasta(), autorizado = Path.Combine(pasta, "aut.xml");
             string primeira = Dados.NovaNFe(pasta, out _);
-            Assert.Equal(100, Enviar(primeira, autorizado, out _, out _));
+            Assert.Equal(100, Enviar(primeira, autorizado, out string proc, out _));
+            File.WriteAllText(primeira, Dados.NFeDoProc(proc));
 
             Assert.Equal(204, Enviar(primeira, Path.Combine(pasta, "dup.xml"), out string retorno, out string msg));
             Assert.Equal("", retorno);
@@ -156,8 +162,9 @@ namespace Garlerex.Tests
         [Fact]
         public void CriarProcNFe_monta_o_nfeProc_da_NFe_autorizada()
         {
-            string pasta = Dados.NovaPasta(), nfeProc = Dados.NFeAutorizada(pasta, out _), assinada = Directory.GetFiles(pasta, "nfe-*").Single();
+            string pasta = Dados.NovaPasta(), nfeProc = Dados.NFeAutorizada(pasta, out _), assinada = Path.Combine(pasta, "assinada.xml");
             string proc = Path.Combine(pasta, "proc.xml");
+            File.WriteAllText(assinada, Dados.NFeDoProc(File.ReadAllText(nfeProc)));
             Assert.True(dll.CriarProcNFe(assinada, out string protocolo, out _, out int cStat, Dados.Certificado, out _, out _, out int gravacao, "", "", "", proc, "", out string retorno));
             Assert.Equal(6201, cStat);
             Assert.Equal(0, gravacao);

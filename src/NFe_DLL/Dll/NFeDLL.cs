@@ -110,7 +110,7 @@ namespace NFe_DLL.Dll
                 }
                 if (!tMed.Equals(""))
                 {
-                    if (cStat.Equals("100") || cStat.Equals("150") || cStat.Equals("110") || cStat.Equals("301") || cStat.Equals("302"))
+                    if (cStat == 100 || cStat == 150 || cStat == 110 || cStat == 301 || cStat == 302)
                     {
                         if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, tMed, arquivoAutorizado))
                         {
@@ -199,8 +199,8 @@ namespace NFe_DLL.Dll
             }
 
             // Only the authorized file's folder must exist; the file itself may be absent. A bare
-            // file name has an empty directory part, so it fails this check.
-            if (!Directory.Exists(Path.GetDirectoryName(arquivoAutorizado)))
+            // file name has an empty directory part, so it fails this check, as an empty path does.
+            if (string.IsNullOrEmpty(arquivoAutorizado) || !Directory.Exists(Path.GetDirectoryName(arquivoAutorizado)))
             {
                 msgResultado = NOME_FUNCAO + " o caminho informado no parâmetro 'sArquivoAutorizado' não é válido! (" + arquivoAutorizado + ")";
                 return true;
