@@ -123,8 +123,8 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            // Values 0 to 3 pass this check.
-            if ((tpAutor < 0) || tpAutor > 3)
+            // Values 1 to 3 pass this check.
+            if ((tpAutor < 1) || tpAutor > 3)
             {
                 msgResultado = NOME_FUNCAO + " Tipo de autor informado não é válido. As opções são: 1-Geração do Evento pelo Emitente, 2-Geração do Evento pelo Destinatário ou 3-Geração do Evento pelo Transportador Contratado.";
                 return false;
