@@ -61,8 +61,8 @@ namespace NFeGarlerex.Ferramentas
             keyNova.Append("s");
             foreach (string s in partes)
             {
-                // An empty part, from a doubled or trailing underscore or an empty key, makes
-                // Substring throw.
+                // An empty part, from a doubled or trailing underscore or an empty key, is skipped.
+                if (s.Length == 0) continue;
                 keyNova.Append(s.Substring(0, 1).ToUpper());
                 keyNova.Append(s.Substring(1));
             }
