@@ -2,6 +2,7 @@ using NFeGarlerex.Ferramentas;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 using static NFeGarlerex.Ferramentas.ValidaLicenca;
 
@@ -70,9 +71,9 @@ namespace NFeGarlerex.Servicos
 
                         var result = response.Content.ReadAsStringAsync().Result;
 
-                        // Each null in the JSON becomes an empty string before it is deserialized;
-                        // this also changes any text that contains the word null.
-                        result = result.Replace("null", "\"\"");
+                        // Each null value in the JSON becomes an empty string before it is
+                        // deserialized; text that contains the word null is kept.
+                        result = Regex.Replace(result, @"(?<=[:\[,]\s*)null(?=\s*[,\]}])", "\"\"");
 
                         var jss = new JavaScriptSerializer();
                         var dict = jss.Deserialize<Dictionary<string, object>>(result);
