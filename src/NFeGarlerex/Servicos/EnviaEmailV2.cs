@@ -54,9 +54,9 @@ namespace NFeGarlerex.Servicos
                 return false;
 
             // The display name is joined only after validation, so the format check sees the bare
-            // address and not "Name<addr>".
+            // address and not "Name" <addr>; the name is quoted, so its punctuation is kept.
             if (!string.IsNullOrEmpty(nomeRemetente))
-                emailRemetente = nomeRemetente + "<" + emailRemetente + ">";
+                emailRemetente = new MailboxAddress(nomeRemetente, emailRemetente).ToString();
 
             // The licence check is retried once with the same arguments before the call is treated
             // as failed. Environment 1 is always used here.
