@@ -30,12 +30,12 @@ namespace NFeGarlerex.Servicos
 
 
             //chamar a DLL que faz a a integração COM da NFe_Util_2G.dll            
-            Util UtilACBr = new Util();
+            Util util = new Util();
 
             //preenchendo o parametro nomeCertificado (variavel com ref), quando chamado a partir da internet (PHP, .NET, etc.) 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = UtilACBr.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 // Codes above 5402 are treated as failure while looking up the certificate name;
                 // anything at or below it lets signing continue.
                 if (cStat > 5402)//cStatOK ou maior que está na tabela de erros
@@ -44,7 +44,7 @@ namespace NFeGarlerex.Servicos
 
             string lerArquivo = File.ReadAllText(pathCompletoXMLAssinar);
 
-            string xmlRetornoAsinadoAux = UtilACBr.Assinar(lerArquivo, tagAssinar, nomeCertificado, ref cStat, ref msgResultado);
+            string xmlRetornoAsinadoAux = util.Assinar(lerArquivo, tagAssinar, nomeCertificado, ref cStat, ref msgResultado);
             xmlRetornoAssinado = xmlRetornoAsinadoAux;
 
             // Only code 5300 with a non-empty result counts as a successful signature; otherwise

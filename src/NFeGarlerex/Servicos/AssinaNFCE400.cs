@@ -34,12 +34,12 @@ namespace NFeGarlerex.Servicos
             if (!ValidarAssinarNFCE400(ref msgResultado, arquivoXMLPathOrigem, idToken, versaoQRCode))
                 return false;
 
-            Util UtilACBr = new Util();
+            Util util = new Util();
 
             //preenchendo o parametro NomeCertificado (variavel com ref), quando chamado a partir da internet (PHP, .NET, etc.) 
             if (string.IsNullOrEmpty(NomeCertificado))
             {
-                cStat = UtilACBr.PegaNomeCertificado(ref NomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref NomeCertificado, ref msgResultado);
                 if (cStat > 5402)//cStatOK ou maior que está na tabela de erros
                     return false;
             }
@@ -50,7 +50,7 @@ namespace NFeGarlerex.Servicos
             cStat = 0;
 
             //Assinando NFCe
-            xmlAssinado = UtilACBr.AssinarNFCe400(lerArquivo, NomeCertificado, idToken, CSC, versaoQRCode, URLConsulta, urlChave, indSinc, ref cStat, ref msgResultado, ref lote, ref urlNFCe);
+            xmlAssinado = util.AssinarNFCe400(lerArquivo, NomeCertificado, idToken, CSC, versaoQRCode, URLConsulta, urlChave, indSinc, ref cStat, ref msgResultado, ref lote, ref urlNFCe);
             // Only 5300 triggers the overwrite; with any other code the method still returns true
             // and the caller must read cStat.
             if (cStat == 5300)

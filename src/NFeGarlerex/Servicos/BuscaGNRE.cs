@@ -35,14 +35,14 @@ namespace NFeGarlerex.Servicos
 
 
 
-            Util UtilACBr = new Util();
+            Util util = new Util();
             //preenchendo os parametros opcionais com ref, quando chamado a partir da internet (PHP, .NET, etc.) 
             if (string.IsNullOrEmpty(nomeCertificado))
-                if (UtilACBr.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
                     return false;
 
             msgRetWSTxt =
-                UtilACBr.BuscaGNRE(tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS,
+                util.BuscaGNRE(tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS,
                 nroRecibo, ref cStat, ref msgResultado, proxy, usuario, senha);
 
 

@@ -41,17 +41,17 @@ namespace NFeGarlerex.Servicos
                 
 
 
-            Util UtilACBr = new Util();
+            Util util = new Util();
             //preenchendo os parametros opcionais com ref, quando chamado a partir da internet (PHP, .NET, etc.) 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = UtilACBr.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                     return "";
             }
                 
             string msgRetWSTxt =
-                UtilACBr.BuscaLoteV3(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref cStat,
+                util.BuscaLoteV3(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref cStat,
                     ref msgResultado,
                     nroRecibo, ref cMsg, ref xMsg, proxy, usuario, senha);
           

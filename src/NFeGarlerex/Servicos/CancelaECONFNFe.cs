@@ -57,19 +57,19 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util Nfe = new Util();
+            Util util = new Util();
             if (string.IsNullOrEmpty(nmCertificado))
             {
                 // Results above 5402 are treated as a failed certificate lookup; lower values let
                 // the call go on with the name that was found.
-                if (Nfe.PegaNomeCertificado(ref nmCertificado, ref retMsgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nmCertificado, ref retMsgResultado) > 5402)
                 {
                     return false;
                 }
             }
 
             //Envia solicitação de cancelamento do evento ECONF 
-            retXML = Nfe.EnviaCancECONF(siglaWS, tpAmb, nmCertificado, versao, ref retMsgDados, ref retMsgRetWS, ref cStat, ref retMsgResultado, chNFe, nProtECONF, dhEvento, nSeqCancelaECONF, verAplic, ref nProtocolo, ref dProtocolo, proxy, usuario, senha, licenca);
+            retXML = util.EnviaCancECONF(siglaWS, tpAmb, nmCertificado, versao, ref retMsgDados, ref retMsgRetWS, ref cStat, ref retMsgResultado, chNFe, nProtECONF, dhEvento, nSeqCancelaECONF, verAplic, ref nProtocolo, ref dProtocolo, proxy, usuario, senha, licenca);
 
             // The reply is saved only when cStat is 135; other statuses return true with nothing
             // written to disk.

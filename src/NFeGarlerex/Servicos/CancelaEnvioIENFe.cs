@@ -40,13 +40,13 @@ namespace NFeGarlerex.Servicos
                                    pathArqXMLRetorno, CNPJCPFAutor, nrProtEventoIE, nSeqCancIENFe))
                 return false;
 
-            NFe_Util_2G.Util _nfe = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
             if (string.IsNullOrEmpty(nmCertificado))
-                if (_nfe.PegaNomeCertificado(ref nmCertificado, ref retMsgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nmCertificado, ref retMsgResultado) > 5402)
                     return false;
 
-            retXMLProtocoloCancelamento = _nfe.EnviaCancIENFe(siglaWS, tpAmb, nmCertificado, versao, ref retMsgDados, ref retMsgRetWS, ref cStat, ref retMsgResultado, CNPJCPFAutor, chNFe, dhEvento, nSeqCancIENFe, verAplic, nrProtEventoIE, ref retNroProtocolo, ref dProtocolo, proxy, usuario, senha, licenca);
+            retXMLProtocoloCancelamento = util.EnviaCancIENFe(siglaWS, tpAmb, nmCertificado, versao, ref retMsgDados, ref retMsgRetWS, ref cStat, ref retMsgResultado, CNPJCPFAutor, chNFe, dhEvento, nSeqCancIENFe, verAplic, nrProtEventoIE, ref retNroProtocolo, ref dProtocolo, proxy, usuario, senha, licenca);
 
             // 135 is the only cStat that triggers saving; a failed write sets retStatusGravacao to
             // -1 but still returns true.

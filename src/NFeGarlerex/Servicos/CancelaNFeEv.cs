@@ -49,10 +49,10 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util Nfe = new Util();
+            Util util = new Util();
             if (String.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = Nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                 {
                     return false;
@@ -60,7 +60,7 @@ namespace NFeGarlerex.Servicos
             }
 
 
-            XMLRet = Nfe.CancelaNFEvento(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, chaveNFe, nProtocolo, justificativa, dhEvento,ref nProtocoloCanc, ref dProtocoloCanc, proxy, usuario, senha, licenca);
+            XMLRet = util.CancelaNFEvento(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, chaveNFe, nProtocolo, justificativa, dhEvento,ref nProtocoloCanc, ref dProtocoloCanc, proxy, usuario, senha, licenca);
 
             // 135 and 155 are the statuses for which the request and reply are saved.
             if (cStat == 135 || cStat == 155)

@@ -34,10 +34,10 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util Nfe = new Util();
+            Util util = new Util();
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = Nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                 {
                     return false;
@@ -47,7 +47,7 @@ namespace NFeGarlerex.Servicos
             // The document type is sent as its decimal text, for example 0, 1 or 2.
             string tpDoc = tipoDocumento.ToString();
 
-            cStat = Nfe.ConsultaCad2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, tpDoc, documento, proxy, usuario, senha);
+            cStat = util.ConsultaCad2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, tpDoc, documento, proxy, usuario, senha);
 
             return true;
         }

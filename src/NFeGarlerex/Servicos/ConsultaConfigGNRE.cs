@@ -30,16 +30,16 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util Nfe = new Util();
+            Util util = new Util();
             if (String.IsNullOrEmpty(nomeCertificado))
             {
-                if (Nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
                 {
                     return false;
                 }
             }
 
-            msgRetWS = Nfe.ConsultaConfigGNRE(tipoAmbiente, nomeCertificado, versao, ref msgDados, UF, CodReceita, ref cStat, ref msgResultado, proxy, usuario, senha);
+            msgRetWS = util.ConsultaConfigGNRE(tipoAmbiente, nomeCertificado, versao, ref msgDados, UF, CodReceita, ref cStat, ref msgResultado, proxy, usuario, senha);
 
             // The reply is saved only when a file name was given; a failed save is appended to
             // msgResultado and the call still returns true.

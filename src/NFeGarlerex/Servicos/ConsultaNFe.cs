@@ -32,17 +32,17 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util Nfe = new Util();
+            Util util = new Util();
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = Nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                 {
                     return false;
                 }
             }
 
-            cStat = Nfe.ConsultaNF2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, chaveNFe, proxy, usuario, senha);
+            cStat = util.ConsultaNF2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, chaveNFe, proxy, usuario, senha);
 
             // A two-letter web service code that returns 5203 is retried with "3" appended; for
             // example "SP" is retried as "SP3".
@@ -52,7 +52,7 @@ namespace NFeGarlerex.Servicos
                 string xmlEnvAux = msgDados;
                 string xmlRetAux = msgRetWS;
                 string msgResultadoAux = msgResultado;
-                cStat = Nfe.ConsultaNF2G(siglaWS + "3", tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, chaveNFe, proxy, usuario, senha);
+                cStat = util.ConsultaNF2G(siglaWS + "3", tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, chaveNFe, proxy, usuario, senha);
                 // If the retry still returns 5000 or above, the first attempt's request, reply and
                 // message are restored, so the caller sees 5203 and not the retry's code.
                 if (cStat >= 5000)

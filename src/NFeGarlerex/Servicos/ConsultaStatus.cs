@@ -31,15 +31,15 @@ namespace NFeGarlerex.Servicos
             // usual meaning, and msgResultado then holds the reason.
             if (ValidarConsultarStatus(ref msgResultado, siglaWS, versao, tipoAmbiente, siglaUF))
                 return false;
-            NFe_Util_2G.Util _nfe = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = _nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 // Any code above 5402 is treated as a failure to obtain a certificate name.
                 if (cStat > 5402)
                     return false;
             }
-            cStat = _nfe.ConsultaStatus2G(siglaWS, siglaUF, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, proxy, usuario, senha);
+            cStat = util.ConsultaStatus2G(siglaWS, siglaUF, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref msgResultado, proxy, usuario, senha);
 
             return true;
         }

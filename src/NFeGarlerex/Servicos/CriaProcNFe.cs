@@ -51,11 +51,11 @@ namespace NFeGarlerex.Servicos
             // reuses whatever CriaProcNFe2G left in it.
             string conteudoArqXML = System.IO.File.ReadAllText(pathXMLNFeAssinado);
 
-            NFe_Util_2G.Util _nfe = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = _nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                     return false;
             }
@@ -66,7 +66,7 @@ namespace NFeGarlerex.Servicos
             // SVAN, SVRS and SCAN are tried.
             do   ////laço para ir passando pelas rotas alternativas
             {
-                retXml = _nfe.CriaProcNFe2G(siglaWS, ref conteudoArqXML, ref protocolo, ref retCancNFe, ref cStat, nomeCertificado, ref msgResultado, proxy, usuario, senha);
+                retXml = util.CriaProcNFe2G(siglaWS, ref conteudoArqXML, ref protocolo, ref retCancNFe, ref cStat, nomeCertificado, ref msgResultado, proxy, usuario, senha);
                 if (cStat != 6201 && cStat != 6216 && cStat != 6217 && cStat > 6000)
                 {
                     msgResultado = "NFeCriaProcNFe: Não foi possível verificar a situação da NF-e. Erro:" + msgResultado + ".";

@@ -37,16 +37,16 @@ namespace NFeGarlerex.Servicos
             if (ValidarEnviarCCe(ref msgResultado, siglaWS, versao, tipoAmbiente,
                                 pathCompletoXMLAutorizado, chaveNFe, textoCorrecao, nSeqEvento, dataCorrecao, textoAcentuado))
                 return false;            
-            NFe_Util_2G.Util _nfe = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                cStat = _nfe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
+                cStat = util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado);
                 if (cStat > 5402)
                     return false;
             }
 
-            xmlRetornoAutorizado = _nfe.EnviaCCe2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado,
+            xmlRetornoAutorizado = util.EnviaCCe2G(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado,
                                                chaveNFe, textoCorrecao, textoAcentuado, nSeqEvento, dataCorrecao, ref nroProtocolo, ref dhProtocolo, proxy, usuario, senha, licenca);            
 
 

@@ -66,11 +66,11 @@ namespace NFeGarlerex.Servicos
                 return false;
             }            
 
-            NFe_Util_2G.Util _nfe = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
             if (string.IsNullOrEmpty(vParams.NomeCertificado))
             {
-                vParams.cStat = _nfe.PegaNomeCertificado(ref vParams.NomeCertificado, ref vParams.MsgResultado);
+                vParams.cStat = util.PegaNomeCertificado(ref vParams.NomeCertificado, ref vParams.MsgResultado);
                 if (vParams.cStat > 5402)
                 {
                     XmlvParams = this.ConverteToXML(vParams);
@@ -79,7 +79,7 @@ namespace NFeGarlerex.Servicos
             }
 
 
-            vParams.XMLRetorno = _nfe.EnviaCancPedProrrog(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao
+            vParams.XMLRetorno = util.EnviaCancPedProrrog(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao
                                   , ref vParams.MsgDados, ref vParams.MsgRetWS, ref vParams.cStat, ref vParams.MsgResultado
                                   , vParams.ChaveNFe, vParams.TpEvento, vParams.IdPedidoCancelado, vParams.nProt, vParams.TextoAcentuado, vParams.NroSeq, vParams.DataEvento
                                   , ref vParams.RetNroProtocolo, ref vParams.RetDhProtocolo, vParams.Proxy, vParams.Usuario, vParams.Senha, vParams.Licenca);

@@ -107,10 +107,10 @@ namespace NFeGarlerex.Servicos
 
             #endregion
 
-            Util CFe = new Util();
+            Util util = new Util();
             // The saved tipoAutor is passed as the author type. tpAutorcStat goes by ref to
             // receive the service cStat.
-            retornoWSXML = CFe.ev110001_cancEvento(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tipoAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, tpEventoAut,
+            retornoWSXML = util.ev110001_cancEvento(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tipoAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, tpEventoAut,
                 nProtEventoCancelar, ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref tpAutorcStat, ref msgResult, proxy, usuario, senha, licenca);
             // From here on, tpAmbcStatGravacao reports the save instead of the ambient: 0 means
             // not attempted or written, and -1 means the write failed.

@@ -67,13 +67,13 @@ namespace NFeGarlerex.Servicos
             // This validator returns true on success, and its message is left in msgResultado.
             if (!ValidarConsultarChNFe("NFeConsChNFe:", ref msgResultado, versao, tipoAmbiente, CNPJ, chaveNFe)) return "";
 
-            Util CFe = new Util();
+            Util util = new Util();
 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
                 // A return above 5402 from PegaNomeCertificado counts as failure. At or below
                 // that, the call goes on with the name it filled in.
-                if (CFe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
                     return "";
             }
 
@@ -88,7 +88,7 @@ namespace NFeGarlerex.Servicos
             #endregion
 
             // The service result, cStat and messages are passed straight back to the caller.
-            return CFe.consChNFe(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, chaveNFe, ref verAplic, ref NSUXML, ref schemaXML, proxy, usuario, senha, licenca);
+            return util.consChNFe(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, chaveNFe, ref verAplic, ref NSUXML, ref schemaXML, proxy, usuario, senha, licenca);
         }
 
         /// <summary>

@@ -102,9 +102,9 @@ namespace NFeGarlerex.Servicos
 
             #endregion
 
-            Util CFe = new Util();
+            Util util = new Util();
             // gConsumo is passed as the XML text built by NFeGerargConsumo or by the caller.
-            retornoWSXML = CFe.ev211120_destConsumo(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, gConsumo,
+            retornoWSXML = util.ev211120_destConsumo(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, gConsumo,
                 ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref cStat, ref msgResult, proxy, usuario, senha, licenca);
             // From here tpAmbcStatGravacao reports the save: 0 means not attempted or written, and
             // -1 means the write failed.

@@ -84,13 +84,13 @@ namespace NFeGarlerex.Servicos
             // This validator returns true on success.
             if (!ValidarDistribuirDFe("NFeDistribuicaoDFe:", ref msgResultado, versao, tipoAmbiente, CNPJ)) return "";
 
-            Util CFe = new Util();
+            Util util = new Util();
 
             if (string.IsNullOrEmpty(nomeCertificado))
             {
                 // A return above 5402 from PegaNomeCertificado counts as a failure to find a
                 // certificate.
-                if (CFe.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
                     return "";
             }
 
@@ -105,9 +105,9 @@ namespace NFeGarlerex.Servicos
             // consNSU queries one NSU and fills NSUXML and schemaXML. distNSU distributes from NSU
             // onwards and fills qtdeDocto instead.
             if (consultarNSU)
-                XML = CFe.consNSU(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, cUF, NSU, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU, ref NSUXML, ref schemaXML, proxy, usuario, senha, licenca);
+                XML = util.consNSU(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, cUF, NSU, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU, ref NSUXML, ref schemaXML, proxy, usuario, senha, licenca);
             else
-                XML = CFe.distNSU(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, cUF, NSU, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU, ref qtdeDocto, proxy, usuario, senha, licenca);
+                XML = util.distNSU(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS, ref cStat, ref msgResultado, CNPJ, cUF, NSU, ref verAplic, ref dhResp, ref ultNSU, ref maxNSU, ref qtdeDocto, proxy, usuario, senha, licenca);
 
             // Only 137, 214 and 5001 get a prefix added to the message. 138 and any other cStat
             // leave it as the service set it. The XML is returned whatever the cStat.

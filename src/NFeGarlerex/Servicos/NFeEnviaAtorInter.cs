@@ -34,11 +34,11 @@ namespace NFeGarlerex.Servicos
                 return false;
             }
 
-            Util CFe = new Util();
+            Util util = new Util();
 
             if (string.IsNullOrEmpty(_params.nomeCertificado))
             {
-                if (CFe.PegaNomeCertificado(ref _params.nomeCertificado, ref _params.msgResultado) > 5402)
+                if (util.PegaNomeCertificado(ref _params.nomeCertificado, ref _params.msgResultado) > 5402)
                 {
                     XmlvParams = ConverteToXML(_params);
                     return false;
@@ -57,7 +57,7 @@ namespace NFeGarlerex.Servicos
 
             // The service's returned XML is kept in retXMLProtocoloAutorizado, which is both
             // written to the file and echoed back.
-            _params.retXMLProtocoloAutorizado = CFe.EnviaAtorInter(_params.siglaWS, _params.tipoAmbiente, _params.nomeCertificado, _params.versao, ref _params.msgDados, ref _params.msgRetWS, ref _params.cStat,
+            _params.retXMLProtocoloAutorizado = util.EnviaAtorInter(_params.siglaWS, _params.tipoAmbiente, _params.nomeCertificado, _params.versao, ref _params.msgDados, ref _params.msgRetWS, ref _params.cStat,
                                                                         ref _params.msgResultado, _params.chaveNFe, _params.CNPJCPFAutor, _params.dhEvento, _params.orgaoAutor, _params.tpAutor, _params.verAplic,
                                                                         _params.CNPJCPFAutorizado, _params.tpAutorizacao, _params.nroSeqEvento, ref _params.nroProtocolo, ref _params.dhProtocolo, _params.proxy,
                                                                         _params.usuario, _params.senha, _params.licenca);

@@ -63,9 +63,9 @@ namespace NFeGarlerex.Servicos
                 return "";
             }
 
-            NFe_Util_2G.Util Util = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
-            if( String.IsNullOrEmpty(vParams.NomeCertificado) && Util.PegaNomeCertificado(ref vParams.NomeCertificado, ref vParams.MsgResultado) > 5402)
+            if( String.IsNullOrEmpty(vParams.NomeCertificado) && util.PegaNomeCertificado(ref vParams.NomeCertificado, ref vParams.MsgResultado) > 5402)
             {
                 //Retorna os valores ###########################################
                 XmlvParams = ConverteToXML(vParams);
@@ -75,7 +75,7 @@ namespace NFeGarlerex.Servicos
 
             // The proof file is read and base64-encoded, and 7340 is the only status treated as
             // success. On any other status, cStat and MsgResultado from this call are returned.
-            string base64 = Util.encodeBase64(vParams.PathComprovante, ref vParams.cStat, ref vParams.MsgResultado);
+            string base64 = util.encodeBase64(vParams.PathComprovante, ref vParams.cStat, ref vParams.MsgResultado);
 
             if (vParams.cStat != 7340)
             {
@@ -88,7 +88,7 @@ namespace NFeGarlerex.Servicos
             // The hash is SHA-1 over the 44-character key followed directly by the base64 text of
             // the proof file.
             string chave = vParams.ChaveNFe + base64;
-            chave = Util.calcSha1(chave);
+            chave = util.calcSha1(chave);
 
             string vProc;
 
@@ -97,7 +97,7 @@ namespace NFeGarlerex.Servicos
             DateTime agora = DateTime.Now;
             string dhEvento = agora.ToString("yyyy-MM-ddTHH:mm:sszzz");
 
-            vProc = Util.EnviaCENFE(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao, ref vParams.MsgDados, ref vParams.MsgRetWS
+            vProc = util.EnviaCENFE(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao, ref vParams.MsgDados, ref vParams.MsgRetWS
                 , ref vParams.cStat, ref vParams.MsgResultado, vParams.ChaveNFe, vParams.DhEvento, vParams.NroCENFe, vParams.VerAplic,
                 vParams.DhEntrega, vParams.NDoc, vParams.xNome, vParams.LatGPS, vParams.LongGPS, chave, dhEvento, ref vParams.NroProtocolo, ref vParams.DhProtocolo,
                 vParams.Proxy, vParams.Usuario, vParams.Senha, vParams.Licenca);

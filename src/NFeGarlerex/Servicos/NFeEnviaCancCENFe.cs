@@ -35,16 +35,16 @@ namespace NFeGarlerex.Servicos
                 return "";
             }
 
-            NFe_Util_2G.Util Util = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
             // The certificate is looked up only when no name was given. A result above 5402 counts
             // as failure, and msgResultado is then filled by that call.
-            if(String.IsNullOrEmpty(nomeCertificado) && Util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
+            if(String.IsNullOrEmpty(nomeCertificado) && util.PegaNomeCertificado(ref nomeCertificado, ref msgResultado) > 5402)
             {
                 return "";
             }
 
-            string vProc = Util.EnviaCancCENFe(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS
+            string vProc = util.EnviaCancCENFe(siglaWS, tipoAmbiente, nomeCertificado, versao, ref msgDados, ref msgRetWS
                 , ref cStat, ref msgResultado, chaveNFe, dhEvento, nroCENFe, verAplic, nProtEvento, ref nroProtocolo
                 , ref dhProtocolo, proxy, usuario, senha, licenca);
 

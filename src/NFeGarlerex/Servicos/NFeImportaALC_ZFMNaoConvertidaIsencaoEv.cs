@@ -77,10 +77,10 @@ namespace NFeGarlerex.Servicos
                 }
             }
 
-            NFe_Util_2G.Util Util = new NFe_Util_2G.Util();
+            NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
 
-            vProc = Util.ev112120_ImpALCZFM(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
+            vProc = util.ev112120_ImpALCZFM(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
                                             dhEvento, nSeqEvento, verAplic, gConsumoZFM, ref nProt, ref dProt, ref msgDados, ref msgRetWS,
                                             ref cStat, ref msgResult, proxy, usuario, senha, licenca);
 

@@ -15,7 +15,7 @@ namespace NFeGarlerex.Servicos
         /// A single Util instance is shared by every call on this object. The other event classes
         /// create a new one per call instead.
         /// </summary>
-        private NFe_Util_2G.Util nfe = new NFe_Util_2G.Util();
+        private NFe_Util_2G.Util util = new NFe_Util_2G.Util();
         /// <summary>
         /// tpAmbcStatGravacao has two roles. On entry it is the environment code (1 or 2). Once the
         /// web service has been called, it holds the save status: 0 means saved or nothing to save,
@@ -102,7 +102,7 @@ namespace NFeGarlerex.Servicos
 
             // The environment is still in tpAmbcStatGravacao at this point. It must be passed
             // before the reset below reuses the variable for the save status.
-            retorEnvEvento = nfe.ev112130_perdaCIF(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
+            retorEnvEvento = util.ev112130_perdaCIF(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
                                         CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, 
                                         gPerecimento, ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref cStat, ref msgResult,
                                         proxy, usuario, senha, licenca);
