@@ -13,7 +13,7 @@ namespace NFeGarlerex.Servicos
     {
         /// <summary>
         /// Field set mirrors the elements written by ConverteToXML and read by
-        /// TraformarStringXmlToStruct; adding a field needs both changed.
+        /// TransformarStringXmlToStruct; adding a field needs both changed.
         /// </summary>
         private struct tParams
         {
@@ -55,7 +55,7 @@ namespace NFeGarlerex.Servicos
         {
             // Elements absent from the input leave string fields null; the validator below
             // rejects a null ChaveNFe or nProt with its message.
-            tParams vParams = this.TraformarStringXmlToStruct(XmlvParams);
+            tParams vParams = this.TransformarStringXmlToStruct(XmlvParams);
 
             //Valida parâmetros passados
             if (ValidarEnviarCancPedProrrog(ref vParams.MsgResultado, vParams.SiglaWS, vParams.Versao, vParams.TipoAmbiente
@@ -163,7 +163,7 @@ namespace NFeGarlerex.Servicos
             return false;
         }
         
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             tParams result = new tParams();
             XmlDocument doc = new XmlDocument();
@@ -274,7 +274,7 @@ namespace NFeGarlerex.Servicos
 
         private string ConverteToXML(tParams vParams)
         {
-            // XDocument.ToString emits no XML declaration; TraformarStringXmlToStruct reads this
+            // XDocument.ToString emits no XML declaration; TransformarStringXmlToStruct reads this
             // output back all the same.
             return new XDocument(
                        new XElement("Param",

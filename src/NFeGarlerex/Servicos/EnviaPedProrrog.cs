@@ -56,7 +56,7 @@ namespace NFeGarlerex.Servicos
         {
             // Fields absent from the input keep their defaults: null for strings and 0 for
             // numbers.
-            tParams vParams = TraformarStringXmlToStruct(XmlvParams);
+            tParams vParams = TransformarStringXmlToStruct(XmlvParams);
 
             //Validar algumas variaveis necessarias
             if (ValidarEnviarPedProrrog(ref vParams.msgResultado, vParams.siglaWS, vParams.versao,vParams.tipoAmbiente,vParams.arquivoRetorno, vParams.chaveNFe,  vParams.tpEvento, vParams.nroSeq, vParams.textoAcentuado, vParams.nProt, vParams.itensPedido))
@@ -172,7 +172,7 @@ namespace NFeGarlerex.Servicos
         /// Reads the root's child elements by name. Unknown names are ignored. Numbers that fail to
         /// parse leave the field at 0.
         /// </summary>
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             tParams vParams = new tParams();
             string nomeXML, valorXML;
@@ -298,7 +298,7 @@ namespace NFeGarlerex.Servicos
             return vParams;
         }
         /// <summary>
-        /// Element names match those read by TraformarStringXmlToStruct, so the output can be fed
+        /// Element names match those read by TransformarStringXmlToStruct, so the output can be fed
         /// back in as input. The password is written back too.
         /// </summary>
         private string ConverteToXML(tParams vParams)

@@ -51,7 +51,7 @@ namespace NFeGarlerex.Servicos
         /// </summary>
         internal Boolean InutilizarNroNF(ref string XmlvParams)
         {
-            tParams vParams = TraformarStringXmlToStruct(XmlvParams);
+            tParams vParams = TransformarStringXmlToStruct(XmlvParams);
 
             if (ValidarInutilizarNroNF(ref vParams.msgResultado,
                         vParams.siglaWS, vParams.tipoAmbiente,
@@ -175,7 +175,7 @@ namespace NFeGarlerex.Servicos
         /// xmlRetorno, statusGravacao and msgRetGravacao are never read from the input, so they
         /// always start empty or 0.
         /// </summary>
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             tParams vParams = new tParams();
             string nomeXML, valorXML;

@@ -21,7 +21,7 @@ namespace NFeGarlerex.Servicos
         {
             // Every input comes from the XML in XmlvParams. The same string is rebuilt from the
             // struct and returned through the ref.
-            tParams _params = TraformarStringXmlToStruct(XmlvParams);
+            tParams _params = TransformarStringXmlToStruct(XmlvParams);
 
             // Both documents are treated before validation, so empty results are rejected there.
             _params.CNPJCPFAutor = TrataDados.TratarCNPJCPF(_params.CNPJCPFAutor);
@@ -144,7 +144,7 @@ namespace NFeGarlerex.Servicos
         private struct tParams
         {
             /// <summary>
-            /// Every field maps to an element of the same name in TraformarStringXmlToStruct and
+            /// Every field maps to an element of the same name in TransformarStringXmlToStruct and
             /// ConverteToXML. A new field needs a case in both to survive the round trip.
             /// </summary>
             public string siglaWS;
@@ -177,7 +177,7 @@ namespace NFeGarlerex.Servicos
         }
 
         /*Trasforma de String XML para Struct tParams*/
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             string Celemento;
             string Cconteudo;

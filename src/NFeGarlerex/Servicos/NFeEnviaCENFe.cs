@@ -52,7 +52,7 @@ namespace NFeGarlerex.Servicos
         {
 
             // If LoadXml throws, the exception propagates and XmlvParams is left unchanged.
-            tParams vParams = TraformarStringXmlToStruct(XmlvParams);
+            tParams vParams = TransformarStringXmlToStruct(XmlvParams);
 
             if (!ValidarNFeEnviarCENFE(ref vParams.MsgResultado, vParams.Versao, vParams.TipoAmbiente, vParams.SiglaWS, vParams.ChaveNFe, vParams.NroCENFe,
                                     vParams.PathArqXMLRetorno))
@@ -182,7 +182,7 @@ namespace NFeGarlerex.Servicos
         /// The root element is read whether or not an XML declaration, whitespace or a comment
         /// comes before it.
         /// </summary>
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             tParams vParams = new tParams();
             string nome, valor;

@@ -33,7 +33,7 @@ namespace Garlerex.Servicos.NFe
             
             // Every parameter comes in as the children of the XML root. The returned struct starts
             // at default values, so an absent tag leaves a null string or 0.
-            tParams vParams = TraformarStringXmlToStruct(XmlvParams);            
+            tParams vParams = TransformarStringXmlToStruct(XmlvParams);            
             // The save-status fields are cleared because the parser reads them from the input and
             // could carry stale values.
             vParams.retStatusGravacao = 0;
@@ -185,7 +185,7 @@ namespace Garlerex.Servicos.NFe
         /// The parameter XML is parsed with XmlResolver set to null, so external entities are not
         /// resolved.
         /// </summary>
-        private tParams TraformarStringXmlToStruct(string paramsXml)
+        private tParams TransformarStringXmlToStruct(string paramsXml)
         {
             string NodeName, NodeText;
             
