@@ -61,8 +61,7 @@ namespace NFeGarlerex.Ferramentas
 
                 if (scollection.Count == 0)
                 {
-                    // -1 matches ErroBucandoCertificadoDigital.
-                    cStat = -1;
+                    cStat = (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital;
                     msgRet = "Erro nenhum certificado digital foi selecionado.";
                     return null;
                 }

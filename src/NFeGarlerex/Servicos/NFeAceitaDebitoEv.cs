@@ -58,7 +58,7 @@ namespace NFeGarlerex.Servicos
             if (string.IsNullOrEmpty(nomeCertificado))
             {
                 X509Certificate2 ch = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
-                if (cStat == -1)
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                     return "";
                 if (ch != null)
                 {

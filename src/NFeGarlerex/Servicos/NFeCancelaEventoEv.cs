@@ -98,7 +98,7 @@ namespace NFeGarlerex.Servicos
                 // tpAutorcStat stops the call. If cert comes back null without -1, the name stays
                 // empty and is passed on as is.
                 X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out tpAutorcStat, nomeCertificado);
-                if (tpAutorcStat == -1)
+                if (tpAutorcStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                     return "";
 
                 if (cert != null)

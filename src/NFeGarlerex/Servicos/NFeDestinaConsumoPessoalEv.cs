@@ -93,7 +93,7 @@ namespace NFeGarlerex.Servicos
                 // With no certificate name given, one is read from the store. A cStat of -1
                 // aborts. A null cert without -1 leaves the name empty.
                 X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
-                if (cStat == -1)
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                     return "";
 
                 if (cert != null)

@@ -66,7 +66,7 @@ namespace NFeGarlerex.Servicos
             {
                 System.Security.Cryptography.X509Certificates.X509Certificate2 oCertif = NFeGarlerex.Ferramentas.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
 
-                if (cStat == -1)
+                if (cStat == (int)Ferramentas.ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                 {
                     //Se retornou erro sai da função.
                     return "";

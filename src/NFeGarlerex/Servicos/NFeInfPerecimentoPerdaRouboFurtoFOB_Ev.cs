@@ -83,7 +83,7 @@ namespace NFeGarlerex.Servicos
             {
                 System.Security.Cryptography.X509Certificates.X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
 
-                if (cStat == -1) return "";
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital) return "";
 
                 if (cert != null) nomeCertificado = cert.Subject;
             }

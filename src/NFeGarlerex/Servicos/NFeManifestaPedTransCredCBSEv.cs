@@ -99,7 +99,7 @@ namespace NFeGarlerex.Servicos
                     out cStat,
                     nomeCertificado);
 
-                if (cStat == -1) return "";
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital) return "";
 
                 if (cert != null) nomeCertificado = cert.Subject;
             }

@@ -65,7 +65,7 @@ namespace NFeGarlerex.Servicos
             {
                 var CertficadoSelecionado = Ferramentas.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
                 // -1 is the picker's only failure code, meaning nothing was selected.
-                if (cStat == -1)
+                if (cStat == (int)Ferramentas.ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                 {
                     return "";
                 }

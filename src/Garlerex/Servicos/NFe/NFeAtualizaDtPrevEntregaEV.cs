@@ -123,7 +123,7 @@ namespace Garlerex.Servicos.NFe
                 X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
                 // A cStat of -1 from the store lookup stops the call, and the lookup's msgResult
                 // is returned unchanged.
-                if (cStat == -1) return "";
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital) return "";
                 if (cert != null) nomeCertificado = cert.Subject;
             }
 

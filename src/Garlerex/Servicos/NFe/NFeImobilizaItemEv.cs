@@ -103,7 +103,7 @@ namespace Garlerex.Servicos.NFe
             if (string.IsNullOrEmpty(nomeCertificado))
             {
                 X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
-                if (cStat == -1) return "";
+                if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital) return "";
                 if (cert != null) nomeCertificado = cert.Subject;
             }
 
