@@ -29,7 +29,7 @@ namespace NFeGarlerex.Ferramentas
                 filhoTag = nodo.ParentNode.Name;
                 // An empty element has no LastChild, so its content is "".
                 conteudoTag = nodo.LastChild?.InnerText ?? "";
-                if (nomeTag == nodo.Name.ToString() && nomePaiTag == filhoTag)
+                if (nomeTag == nodo.Name && nomePaiTag == filhoTag)
                     return conteudoTag;
             }
             return "";

@@ -177,7 +177,7 @@ namespace NFeGarlerex.Servicos
             int nodeValueAux;
             for (int i = 0; i < rootNode.ChildNodes.Count; i++)
             {
-                nodeName = rootNode.ChildNodes[i].Name.ToString();
+                nodeName = rootNode.ChildNodes[i].Name;
                 nodeValue = rootNode.ChildNodes[i].InnerText.Trim();
                 switch (nodeName)
                 {

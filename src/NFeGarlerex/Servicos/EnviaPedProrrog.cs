@@ -186,7 +186,7 @@ namespace NFeGarlerex.Servicos
 
             for (int i = 0; i < no.ChildNodes.Count; i++)
             {
-                nomeXML = no.ChildNodes[i].Name.ToString();
+                nomeXML = no.ChildNodes[i].Name;
                 // Every value is trimmed here already, so the extra Trim calls below change
                 // nothing. This includes senha.
                 valorXML = no.ChildNodes[i].InnerText.Trim();

@@ -187,7 +187,7 @@ namespace NFeGarlerex.Servicos
 
             for (int i = 0; i < no.ChildNodes.Count; i++)
             {
-                nomeXML = no.ChildNodes[i].Name.ToString();
+                nomeXML = no.ChildNodes[i].Name;
                 valorXML = no.ChildNodes[i].InnerText.Trim();
                 switch (nomeXML)
                 {

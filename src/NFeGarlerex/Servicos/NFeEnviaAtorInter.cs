@@ -196,7 +196,7 @@ namespace NFeGarlerex.Servicos
             // at 0.
             for (int I = 0; I < rootNode.ChildNodes.Count; I++)
             {
-                Celemento = rootNode.ChildNodes[I].Name.ToString();
+                Celemento = rootNode.ChildNodes[I].Name;
                 // Content is trimmed, and InnerText of nested markup is flattened to its text.
                 Cconteudo = rootNode.ChildNodes[I].InnerText.Trim();
 

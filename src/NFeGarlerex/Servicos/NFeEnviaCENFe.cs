@@ -198,7 +198,7 @@ namespace NFeGarlerex.Servicos
             {
                 // Unknown element names are ignored. Missing elements leave null strings and
                 // zeros, and a failed number parse also keeps 0.
-                nome = nodeB.ChildNodes[i].Name.ToString();
+                nome = nodeB.ChildNodes[i].Name;
                 valor = nodeB.ChildNodes[i].InnerText.Trim();
 
                 switch (nome)

@@ -199,7 +199,7 @@ namespace Garlerex.Servicos.NFe
             XmlNode root = XmlRetorno.DocumentElement;
             for (int i = 0; i < root.ChildNodes.Count; i++)
             {
-                NodeName = root.ChildNodes[i].Name.ToString();
+                NodeName = root.ChildNodes[i].Name;
                 NodeText = root.ChildNodes[i].InnerText.Trim();
 
                 switch (NodeName)
