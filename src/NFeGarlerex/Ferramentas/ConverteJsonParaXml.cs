@@ -12,8 +12,7 @@ namespace NFeGarlerex.Ferramentas
         public static string ConverterJsonParaXml(string json)
         {
            
-            XElement xml = JsonToXml(JObject.Parse(json), "Root");
-            return xml.ToString();
+            return JsonToXml(JObject.Parse(json), "Root").ToString();
         }
 
         /// <summary>

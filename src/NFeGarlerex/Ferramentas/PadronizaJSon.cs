@@ -30,14 +30,11 @@ namespace NFeGarlerex.Ferramentas
                     // Entries are replaced inside the original ArrayList, so the caller's input
                     // changes as well. An entry that is not a dictionary is kept as it is.
                     ArrayList listaChaves = (ArrayList)valorChave;
-                    Dictionary<string, object> dic = new Dictionary<string, object>();
 
                     for (int x = 0; x < listaChaves.Count; x++)
                     {
                         if (!(listaChaves[x] is Dictionary<string, object>)) continue;
-                        dic = (Dictionary<string, object>)listaChaves[x];
-                        dic = PadronizaNomeNoJson(dic);
-                        listaChaves[x] = dic;
+                        listaChaves[x] = PadronizaNomeNoJson((Dictionary<string, object>)listaChaves[x]);
                     }
                     DictResultado[nomeChave] = listaChaves;
                 }
@@ -55,9 +52,8 @@ namespace NFeGarlerex.Ferramentas
         /// </summary>
         private static string TrocaNomeKey(string keyAntiga)
         {
-            StringBuilder keyNova = new StringBuilder(keyAntiga);
-            string[] partes = keyNova.ToString().Split(new char[] { '_' });
-            keyNova.Clear();
+            StringBuilder keyNova = new StringBuilder();
+            string[] partes = keyAntiga.Split(new char[] { '_' });
             keyNova.Append("s");
             foreach (string s in partes)
             {
