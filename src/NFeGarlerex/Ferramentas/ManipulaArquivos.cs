@@ -15,7 +15,7 @@ namespace NFeGarlerex.Ferramentas
         /// Efetua a gravação do resultado da transmissão
         /// na respectiva pasta do cliente
         /// </summary>
-        internal static bool GravarArquivo(out string mensagem, string PathXmlParcial, string path)
+        internal static bool GravarArquivo(out string mensagem, string texto, string path)
         {
             //Tratar o nome do arquivo
             if (!System.IO.Directory.Exists(path))
@@ -26,7 +26,7 @@ namespace NFeGarlerex.Ferramentas
                     // UTF8Encoding writes a BOM here; false means an existing file is overwritten.
                     using (StreamWriter oSW = new StreamWriter(path, false, System.Text.Encoding.UTF8))
                     {
-                        oSW.Write(PathXmlParcial);
+                        oSW.Write(texto);
                     }
                 }
                 catch (System.UnauthorizedAccessException ex)

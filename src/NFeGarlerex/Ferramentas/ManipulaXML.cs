@@ -15,7 +15,7 @@ namespace NFeGarlerex.Ferramentas
         /// </summary>
         internal static string BuscaConteudoTag(string XML, string nomeTag, string nomePaiTag)
         {
-            string filhoTag = "";
+            string paiTag = "";
             string conteudoTag = "";
             var doc = new XmlDocument();
             doc.PreserveWhitespace = true; // PARA PRESERVAR SEMPRE OS ESPAÇOS EM BRANCO AO SE MANIPULAR O DOCUMENTO
@@ -26,10 +26,10 @@ namespace NFeGarlerex.Ferramentas
 
             foreach (XmlNode nodo in lista)
             {
-                filhoTag = nodo.ParentNode.Name;
+                paiTag = nodo.ParentNode.Name;
                 // An empty element has no LastChild, so its content is "".
                 conteudoTag = nodo.LastChild?.InnerText ?? "";
-                if (nomeTag == nodo.Name && nomePaiTag == filhoTag)
+                if (nomeTag == nodo.Name && nomePaiTag == paiTag)
                     return conteudoTag;
             }
             return "";
@@ -46,24 +46,24 @@ namespace NFeGarlerex.Ferramentas
             try
             {
                 //Ler o XML
-                XmlReaderSettings NFeXmlSchema = new XmlReaderSettings();
+                XmlReaderSettings configLeitura = new XmlReaderSettings();
 
                 //Namespace
-                NFeXmlSchema.Schemas.Add(namespaceXml, pathSchemas);
+                configLeitura.Schemas.Add(namespaceXml, pathSchemas);
 
-                NFeXmlSchema.ValidationType = ValidationType.Schema;
+                configLeitura.ValidationType = ValidationType.Schema;
 
                 XmlSchemaSet schemaSet = new XmlSchemaSet();
                 schemaSet.Add(namespaceXml, pathSchemas);
 
                 // Validation happens while reading; the schema set added to xmldoc does not
                 // trigger validation by itself.
-                XmlReader READERxml = XmlReader.Create(new StringReader(Xml), NFeXmlSchema);
+                XmlReader leitorXml = XmlReader.Create(new StringReader(Xml), configLeitura);
 
                 XmlDocument xmldoc = new XmlDocument();
 
                 xmldoc.Schemas.Add(schemaSet);
-                xmldoc.Load(READERxml);
+                xmldoc.Load(leitorXml);
 
 
             }
@@ -73,10 +73,7 @@ namespace NFeGarlerex.Ferramentas
                 // retornam as coordenadas no documento xml carregado.
 
                 // Usa as coordenadas do XMLSchemaException pra mostrar a posição e linha de erro
-                int linha = ex.LineNumber;
-                int posicao = ex.LinePosition;
-
-                msgRetorno = string.Format("{0} (linha {1} posição {2}).", ex.Message, linha, posicao);
+                msgRetorno = string.Format("{0} (linha {1} posição {2}).", ex.Message, ex.LineNumber, ex.LinePosition);
                 cStat = (int)Ferramentas.ErrosMessagens.CodigoErros.ErroValidandoXML;
                 return false;
             }
