@@ -9,27 +9,27 @@ namespace NFeGarlerex.Ferramentas
     internal class PegaCertRepositorX509Store
     {
 
-        internal static X509Certificate2 PegarCertRepositorX509Store(out string msgRet, out int cStat, string certificaNome = "")
+        internal static X509Certificate2 PegarCertRepositorX509Store(out string msgRet, out int cStat, string nomeCertificado = "")
         {
             /**
          * @brief Carrega o certificado do repositório MY (Meus certificados) do Windows
          * 
-         * @param sCertificateName Nome do certificado conforme exibido na caixinha de seleção de certificados.
+         * @param nomeCertificado Nome do certificado conforme exibido na caixinha de seleção de certificados.
          * @return Retorna o certificado.
          */
             cStat = 0;
             msgRet = "";
-            certificaNome = certificaNome.Trim();
+            nomeCertificado = nomeCertificado.Trim();
 
             // The format is "ARQUIVO|file|password", split at the first "|" after the prefix. A
             // value with no second "|" makes Substring throw.
-            if (certificaNome.Length > 0 && certificaNome.StartsWith("ARQUIVO|"))
+            if (nomeCertificado.Length > 0 && nomeCertificado.StartsWith("ARQUIVO|"))
             {
                 // Replace removes every "ARQUIVO|", not only the prefix.
-                certificaNome = certificaNome.Replace("ARQUIVO|", "");
-                int posic = certificaNome.IndexOf("|");
-                string arq = certificaNome.Substring(0, posic);
-                string arqSenha = certificaNome.Substring(posic + 1);
+                nomeCertificado = nomeCertificado.Replace("ARQUIVO|", "");
+                int posic = nomeCertificado.IndexOf("|");
+                string arq = nomeCertificado.Substring(0, posic);
+                string arqSenha = nomeCertificado.Substring(posic + 1);
 
                 return new X509Certificate2(arq, arqSenha);
             }
@@ -46,10 +46,10 @@ namespace NFeGarlerex.Ferramentas
 
                 X509Certificate2Collection scollection = null;
 
-                if (certificaNome != "")
+                if (nomeCertificado != "")
                 {
                     // The name must match the full subject distinguished name.
-                    scollection = certificadosAssina.Find(X509FindType.FindBySubjectDistinguishedName, certificaNome, true);
+                    scollection = certificadosAssina.Find(X509FindType.FindBySubjectDistinguishedName, nomeCertificado, true);
 
                 }
                 else
