@@ -30,14 +30,10 @@ namespace NFe_DLL.Dll
             nroRecibo = "";
             tMed = "";
             string nfAssinada = "";
-            string pathArqNFRetrabalhar = arquivoXML;
-            // A separate instance exists only to reach the private validation helper. The class
-            // holds no state, so this behaves the same as calling it on this instance.
-            NFeDLL nFeDLL = new NFeDLL();
 
             // nfeValidaEnviar returns true when a check fails. The success path is therefore the
             // false branch.
-            if (nFeDLL.nfeValidaEnviar("NFeEnviar:", pathArqNFRetrabalhar, arquivoAutorizado, out msgResultado, siglaWS, versao))
+            if (nfeValidaEnviar("NFeEnviar:", arquivoXML, arquivoAutorizado, out msgResultado, siglaWS, versao))
             {
                 return "Erro";
             }
@@ -61,7 +57,7 @@ namespace NFe_DLL.Dll
 
             // This reads the caller's input file as it stands on disk. The identifiers and tpAmb
             // below are taken from this content, not from any signed result.
-            xmlAssinado = File.ReadAllText(pathArqNFRetrabalhar);
+            xmlAssinado = File.ReadAllText(arquivoXML);
             // The emitter's CNPJ is tried first, and the CPF is used only when no CNPJ is found.
             // The value found is the document the licence is checked against.
             cnpjCPF = NFeGarlerex.Ferramentas.ManipulaXML.BuscaConteudoTag(xmlAssinado, "CNPJ", "emit");
@@ -102,7 +98,7 @@ namespace NFe_DLL.Dll
                         // msgResultado, and cStat keeps the value set by the send.
                         return "";
                     }
-                    if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, tMed, pathArqNFRetrabalhar))
+                    if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, tMed, arquivoXML))
                     {
                         msgResultado = msgR;
                         return "";
@@ -117,7 +113,7 @@ namespace NFe_DLL.Dll
                             msgResultado = msgR;
                             return "";
                         }
-                        if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, tMed, pathArqNFRetrabalhar))
+                        if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, tMed, arquivoXML))
                         {
                             msgResultado = msgR;
                             return "";
@@ -138,7 +134,7 @@ namespace NFe_DLL.Dll
                 // and nothing is written to arquivoAutorizado on this path.
                 if (!nfAssinada.Equals("") && cStat.Equals(103))
                 {
-                    if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, nfAssinada, pathArqNFRetrabalhar))
+                    if (!NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgR, nfAssinada, arquivoXML))
                     {
                         msgResultado = msgR;
                         return "";
@@ -467,8 +463,7 @@ namespace NFe_DLL.Dll
         {
             // The constructor always receives 1. The caller's nTentativa is passed separately to
             // ConsultaCargaTributaria.
-            int nTentativa2 = 1;
-            NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto pBCTIBPTP = new NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto(nTentativa2);
+            NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto pBCTIBPTP = new NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto(1);
             return pBCTIBPTP.ConsultaCargaTributaria(token, CNPJ, Ncm, uf, codExcecaoNCM, descricao, unidade, valor, gtin, licenca, out retXml, out cStat, out msgResultado, nTentativa);
         }
 
