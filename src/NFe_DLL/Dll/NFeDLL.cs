@@ -272,8 +272,8 @@ namespace NFe_DLL.Dll
 
         public string NFeBuscarLoteV3(string siglaWS, int tipoAmbiente, string nomeCertificado, string versao, out string msgDados, out int cStat, out string msgResultado, string nroRecibo, out string cMsg, out string xMsg, string proxy, string usuario, string senha, string sArquivoXML)
         {
-            NFeGarlerex.Servicos.BuscaLoteV3 pBLV3 = new NFeGarlerex.Servicos.BuscaLoteV3();
-            return pBLV3.BuscarLoteV3(siglaWS, tipoAmbiente, nomeCertificado, versao, out msgDados, out cStat, out msgResultado, nroRecibo, out cMsg, out xMsg, proxy, usuario, senha, sArquivoXML);
+            NFeGarlerex.Servicos.BuscaLoteV3 pBuscaLoteV3 = new NFeGarlerex.Servicos.BuscaLoteV3();
+            return pBuscaLoteV3.BuscarLoteV3(siglaWS, tipoAmbiente, nomeCertificado, versao, out msgDados, out cStat, out msgResultado, nroRecibo, out cMsg, out xMsg, proxy, usuario, senha, sArquivoXML);
         }
 
         public bool AssinarNFCE400(string arquivoXMLPathOrigem, string NomeCertificado, string idToken, string CSC, string versaoQRCode, string URLConsulta, string urlChave, string indSinc, out string xmlAssinado, out int cStat, out string msgResultado, out string lote, out string urlNFCe)
@@ -357,8 +357,8 @@ namespace NFe_DLL.Dll
 
         public bool InutilizarNroNF(ref string XmlvParams)
         {
-            NFeGarlerex.Servicos.InutilizaNroNF pInvnroNF = new NFeGarlerex.Servicos.InutilizaNroNF();
-            return pInvnroNF.InutilizarNroNF(ref XmlvParams);
+            NFeGarlerex.Servicos.InutilizaNroNF pInutilizaNroNF = new NFeGarlerex.Servicos.InutilizaNroNF();
+            return pInutilizaNroNF.InutilizarNroNF(ref XmlvParams);
         }
 
         /// <summary>
@@ -392,14 +392,14 @@ namespace NFe_DLL.Dll
         {
             // This service lives in the Garlerex.Servicos.NFe namespace, unlike most calls here,
             // which use NFeGarlerex.Servicos.
-            Garlerex.Servicos.NFe.GeraHashCSRT pGerarHA = new Garlerex.Servicos.NFe.GeraHashCSRT();
-            return pGerarHA.GerarHashCSRT(CNPJ, xContato, email, fone, IdCSRT, CSRT, chaveNFes, out msgResultado, out XMLGrupoInformacao);
+            Garlerex.Servicos.NFe.GeraHashCSRT pGeraHashCSRT = new Garlerex.Servicos.NFe.GeraHashCSRT();
+            return pGeraHashCSRT.GerarHashCSRT(CNPJ, xContato, email, fone, IdCSRT, CSRT, chaveNFes, out msgResultado, out XMLGrupoInformacao);
         }
 
         public bool ValidarAssinatura(string XML, out string msgResultado, out string titular, out string CNPJ, out string nroSerie, out string emissor, out string inicioValidade, out string fimValidade, out int cStat)
         {
-            NFeGarlerex.Servicos.ValidaAssinatura pVA = new NFeGarlerex.Servicos.ValidaAssinatura();
-            return pVA.ValidarAssinatura(XML, out msgResultado, out titular, out CNPJ, out nroSerie, out emissor, out inicioValidade, out fimValidade, out cStat);
+            NFeGarlerex.Servicos.ValidaAssinatura pValidaAssinatura = new NFeGarlerex.Servicos.ValidaAssinatura();
+            return pValidaAssinatura.ValidarAssinatura(XML, out msgResultado, out titular, out CNPJ, out nroSerie, out emissor, out inicioValidade, out fimValidade, out cStat);
         }
 
         public bool EnviarEmailV2(string emailRemetente, string nomeRemetente, string emailsDestinatario, string emailsBCC, string assunto, string mensagem, string anexo, string smtpCliente, int smtpPorta, string smtpUsuario, string smtpSenha, int tipoCriptografia, int HTML, int confirmacao, int timeOut, out int cStat, out string msgResultado, string cnpjcpf, string licenca)
@@ -410,20 +410,20 @@ namespace NFe_DLL.Dll
 
         public bool CriarProcNFe(string pathXMLNFeAssinado, out string protocolo, out string retCancNFe, out int cStat, string nomeCertificado, out string msgResultado, out string msgRetGravacao, out int statusGravacao, string proxy, string usuario, string senha, string pathXMLNFeProcNFe, string siglaWS, out string retXml)
         {
-            NFeGarlerex.Servicos.CriaProcNFe pCPNFe = new NFeGarlerex.Servicos.CriaProcNFe();
-            return pCPNFe.CriarProcNFe(pathXMLNFeAssinado, out protocolo, out retCancNFe, out cStat, nomeCertificado, out msgResultado, out msgRetGravacao, out statusGravacao, proxy, usuario, senha, pathXMLNFeProcNFe, siglaWS, out retXml);
+            NFeGarlerex.Servicos.CriaProcNFe pCriaProcNFe = new NFeGarlerex.Servicos.CriaProcNFe();
+            return pCriaProcNFe.CriarProcNFe(pathXMLNFeAssinado, out protocolo, out retCancNFe, out cStat, nomeCertificado, out msgResultado, out msgRetGravacao, out statusGravacao, proxy, usuario, senha, pathXMLNFeProcNFe, siglaWS, out retXml);
         }
 
         public bool ValidarXML(int tipoXML, string arquivoPath, out string msgResultado, out int cStat, out string errosXML, out int qtdeErros)
         {
-            NFeGarlerex.Servicos.ValidaXML pVXML = new NFeGarlerex.Servicos.ValidaXML();
-            return pVXML.ValidarXML(tipoXML, arquivoPath, out msgResultado, out cStat, out errosXML, out qtdeErros);
+            NFeGarlerex.Servicos.ValidaXML pValidaXML = new NFeGarlerex.Servicos.ValidaXML();
+            return pValidaXML.ValidarXML(tipoXML, arquivoPath, out msgResultado, out cStat, out errosXML, out qtdeErros);
         }
 
         public bool ConsultarGTIN(string nomeCertificado, string versao, string GTIN, out string msgDados, out string msgRetDadosWs, out int cStat, out string msgRetLiteral, out string dhResp, out string xProduto, out string NCM, out string CEST, out string CEST2, out string CEST3, string proxy, string usuarioProxy, string pwProxy, string cdLicenca)
         {
-            NFeGarlerex.Servicos.ConsultaGTIN pWP = new NFeGarlerex.Servicos.ConsultaGTIN();
-            return pWP.ConsultarGTIN(nomeCertificado, versao, GTIN, out msgDados, out msgRetDadosWs, out cStat, out msgRetLiteral, out dhResp, out xProduto, out NCM, out CEST, out CEST2, out CEST3, proxy, usuarioProxy, pwProxy, cdLicenca);
+            NFeGarlerex.Servicos.ConsultaGTIN pConsultaGTIN = new NFeGarlerex.Servicos.ConsultaGTIN();
+            return pConsultaGTIN.ConsultarGTIN(nomeCertificado, versao, GTIN, out msgDados, out msgRetDadosWs, out cStat, out msgRetLiteral, out dhResp, out xProduto, out NCM, out CEST, out CEST2, out CEST3, proxy, usuarioProxy, pwProxy, cdLicenca);
         }
 
         /// <summary>
@@ -443,8 +443,8 @@ namespace NFe_DLL.Dll
 
         public bool CancelarEnvioIENFe(string siglaWS, int tpAmb, string nmCertificado, string versao, out string retMsgDados, out string retMsgRetWS, out int cStat, out string retMsgResultado, string CNPJCPFAutor, string chNFe, string dhEvento, int nSeqCancIENFe, string verAplic, string nrProtEventoIE, out string retNroProtocolo, out string dProtocolo, string pathArqXMLRetorno, out int retStatusGravacao, out string retMsgRetGravacao, out string retXMLProtocoloCancelamento, string proxy, string usuario, string senha, string licenca)
         {
-            NFeGarlerex.Servicos.CancelaEnvioIENFe pEnviarIENFe = new NFeGarlerex.Servicos.CancelaEnvioIENFe();
-            return pEnviarIENFe.CancelarEnvioIENFe(siglaWS, tpAmb, nmCertificado, versao, out retMsgDados, out retMsgRetWS, out cStat, out retMsgResultado, CNPJCPFAutor, chNFe, dhEvento, nSeqCancIENFe, verAplic, nrProtEventoIE, out retNroProtocolo, out dProtocolo, pathArqXMLRetorno, out retStatusGravacao, out retMsgRetGravacao, out retXMLProtocoloCancelamento, proxy, usuario, senha, licenca);
+            NFeGarlerex.Servicos.CancelaEnvioIENFe pCancelaEnvioIENFe = new NFeGarlerex.Servicos.CancelaEnvioIENFe();
+            return pCancelaEnvioIENFe.CancelarEnvioIENFe(siglaWS, tpAmb, nmCertificado, versao, out retMsgDados, out retMsgRetWS, out cStat, out retMsgResultado, CNPJCPFAutor, chNFe, dhEvento, nSeqCancIENFe, verAplic, nrProtEventoIE, out retNroProtocolo, out dProtocolo, pathArqXMLRetorno, out retStatusGravacao, out retMsgRetGravacao, out retXMLProtocoloCancelamento, proxy, usuario, senha, licenca);
         }
 
         public bool EnviarECONF(string siglaWS, int tpAmb, string nmCertificado, string versao, out string retMsgDados, out string retMsgRetWS, out int cStat, out string retMsgResultado, string chNFe, string detPag, string dhEvento, int nSeqECONF, string verAplic, out string nProtocolo, out string dProtocolo, string pathArqXMLRetorno, out int cStatGravacao, out string retMsgRetGravacao, out string retXML, string proxy, string usuario, string senha, string licenca)
@@ -455,24 +455,24 @@ namespace NFe_DLL.Dll
 
         public bool CancelarECONFNFe(string siglaWS, int tpAmb, string nmCertificado, string versao, out string retMsgDados, out string retMsgRetWS, out int cStat, out string retMsgResultado, string chNFe, string nProtECONF, string dhEvento, int nSeqCancelaECONF, string verAplic, out string nProtocolo, out string dProtocolo, string pathArqXMLRetorno, out int cStatGravacao, out string retMsgRetGravacao, out string retXML, string proxy, string usuario, string senha, string licenca)
         {
-            NFeGarlerex.Servicos.CancelaECONFNFe pEnviarECONF = new NFeGarlerex.Servicos.CancelaECONFNFe();
-            return pEnviarECONF.CancelarECONFNFe(siglaWS, tpAmb, nmCertificado, versao, out retMsgDados, out retMsgRetWS, out cStat, out retMsgResultado, chNFe, nProtECONF, dhEvento, nSeqCancelaECONF, verAplic, out nProtocolo, out dProtocolo, pathArqXMLRetorno, out cStatGravacao, out retMsgRetGravacao, out retXML, proxy, usuario, senha, licenca);
+            NFeGarlerex.Servicos.CancelaECONFNFe pCancelaECONF = new NFeGarlerex.Servicos.CancelaECONFNFe();
+            return pCancelaECONF.CancelarECONFNFe(siglaWS, tpAmb, nmCertificado, versao, out retMsgDados, out retMsgRetWS, out cStat, out retMsgResultado, chNFe, nProtECONF, dhEvento, nSeqCancelaECONF, verAplic, out nProtocolo, out dProtocolo, pathArqXMLRetorno, out cStatGravacao, out retMsgRetGravacao, out retXML, proxy, usuario, senha, licenca);
         }
 
         public bool BuscarCargaTributariaIBPTProduto(string token, string CNPJ, string Ncm, string uf, string codExcecaoNCM, string descricao, string unidade, string valor, string gtin, string licenca, out string retXml, out int cStat, out string msgResultado, int nTentativa)
         {
             // The constructor always receives 1. The caller's nTentativa is passed separately to
             // ConsultaCargaTributaria.
-            NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto pBCTIBPTP = new NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto(1);
-            return pBCTIBPTP.ConsultaCargaTributaria(token, CNPJ, Ncm, uf, codExcecaoNCM, descricao, unidade, valor, gtin, licenca, out retXml, out cStat, out msgResultado, nTentativa);
+            NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto pBuscarCargaTributaria = new NFeGarlerex.Servicos.BuscarCargaTributariaIBPTProduto(1);
+            return pBuscarCargaTributaria.ConsultaCargaTributaria(token, CNPJ, Ncm, uf, codExcecaoNCM, descricao, unidade, valor, gtin, licenca, out retXml, out cStat, out msgResultado, nTentativa);
         }
 
         public bool NFeConsultarDadosCNPJ(string CNPJ, out string dadosEmpresa, out string msgErro, out int codRetorno, string token, string CNPJLicenciado, string chLicenca)
         {
-            NFeGarlerex.Servicos.ConsultaDadosCNPJ pCDCNPJ = new NFeGarlerex.Servicos.ConsultaDadosCNPJ();
+            NFeGarlerex.Servicos.ConsultaDadosCNPJ pConsultaDadosCNPJ = new NFeGarlerex.Servicos.ConsultaDadosCNPJ();
             // The licence product is fixed to NFeLibrary. The caller supplies only the key and the
             // licensed CNPJ.
-            return pCDCNPJ.ConsultarDadosCNPJ(CNPJ, out dadosEmpresa, out msgErro, out codRetorno, token, CNPJLicenciado, chLicenca, NFeGarlerex.Ferramentas.ValidaLicenca.Produto.NFeLibrary);
+            return pConsultaDadosCNPJ.ConsultarDadosCNPJ(CNPJ, out dadosEmpresa, out msgErro, out codRetorno, token, CNPJLicenciado, chLicenca, NFeGarlerex.Ferramentas.ValidaLicenca.Produto.NFeLibrary);
         }
 
         /// <summary>
@@ -801,8 +801,8 @@ namespace NFe_DLL.Dll
                                          double qComb,
                                          string uComb)
         {
-            NFeGarlerex.Servicos.NFeSolicitaApropCredCombustivelEv pEventGimo = new NFeGarlerex.Servicos.NFeSolicitaApropCredCombustivelEv();
-            return pEventGimo.NFeGerargConsumoComb(nItem, vIBS, vCBS, qComb, uComb);
+            NFeGarlerex.Servicos.NFeSolicitaApropCredCombustivelEv pEventGConsumoComb = new NFeGarlerex.Servicos.NFeSolicitaApropCredCombustivelEv();
+            return pEventGConsumoComb.NFeGerargConsumoComb(nItem, vIBS, vCBS, qComb, uComb);
         }
 
         public string NFeSolicitarApropCredBensServAdquirenteEv(
