@@ -97,7 +97,7 @@ namespace Garlerex.Servicos.NFe
             msgResult = "";
             cStatGravacao = 0;
             cStat = 0;
-            string NFeAtualizarDtPrevEntregaEV = "";
+            string retornoWSXML = "";
 
             // The validator returns true only for a missing sigla, missing versao, a key that is
             // not 44 characters or an ambiente other than 1 or 2. Path problems set msgResult but
@@ -130,24 +130,24 @@ namespace Garlerex.Servicos.NFe
             Util util = new Util();
             // nProt, dProt, msgDados, msgRetWS, cStat and msgResult are passed by ref, so whatever
             // the service sets replaces the values reset above.
-            NFeAtualizarDtPrevEntregaEV = util.ev112150_atualizaDataPrevEntrega(siglaWS, tpAmb, nomeCertificado, versao, tpAutor,
+            retornoWSXML = util.ev112150_atualizaDataPrevEntrega(siglaWS, tpAmb, nomeCertificado, versao, tpAutor,
                                                    CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic,
                                                    dPrevEntrega, ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref cStat,
                                                    ref msgResult, proxy, usuario, senha, licenca);
 
             // The file is saved only when the service returned XML and a path was given.
             // cStatGravacao stays 0 on success and becomes -1 when writing fails.
-            if (NFeAtualizarDtPrevEntregaEV != "" && pathXMLRetEvento != "")
+            if (retornoWSXML != "" && pathXMLRetEvento != "")
             {
                 string msgResulGravacao = "";
-                if (!ManipulaArquivos.GravarArquivo(out msgResulGravacao, NFeAtualizarDtPrevEntregaEV, pathXMLRetEvento))
+                if (!ManipulaArquivos.GravarArquivo(out msgResulGravacao, retornoWSXML, pathXMLRetEvento))
                 {
                     cStatGravacao = -1;
                 }
 
             }
 
-            return NFeAtualizarDtPrevEntregaEV;
+            return retornoWSXML;
 
         }
 
