@@ -83,7 +83,7 @@ namespace Garlerex.Servicos.NFe
             msgResult = "";
             msgResulGravacao = "";
             cStat = 0;
-            string NFeImobilizarItemEv = "";
+            string retornoWSXML = "";
 
             // True stops the call. Path errors only set msgResult and the send goes on.
             if (ValidaNFeImobilizarItem(ref msgResult, "NFeImobilizarItemEv:", siglaWS, versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento)) return "";
@@ -108,7 +108,7 @@ namespace Garlerex.Servicos.NFe
             }
 
             Util util = new Util();
-            NFeImobilizarItemEv = util.ev211130_imobilizaItem(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
+            retornoWSXML = util.ev211130_imobilizaItem(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
                                                                     CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, gImobilizacao,
                                                                     ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref cStat, ref msgResult, proxy, usuario, senha, licenca);
             // From here on the ref parameter reports the save: 0 when the file is written or no
@@ -116,18 +116,18 @@ namespace Garlerex.Servicos.NFe
             tpAmbcStatGravacao = 0;
             // Without XML or without a protocol number, nothing is saved and "" is returned, even
             // if the service answered.
-            if (NFeImobilizarItemEv == "" || nProt == "")
+            if (retornoWSXML == "" || nProt == "")
             {
                 dProt = "";
                 return "";
             }
 
-            if (pathXMLRetEvento != "" && !ManipulaArquivos.GravarArquivo(out msgResulGravacao, NFeImobilizarItemEv, pathXMLRetEvento))
+            if (pathXMLRetEvento != "" && !ManipulaArquivos.GravarArquivo(out msgResulGravacao, retornoWSXML, pathXMLRetEvento))
             {
                 tpAmbcStatGravacao = -1;
             }
 
-            return NFeImobilizarItemEv;
+            return retornoWSXML;
 
         }
 
@@ -189,16 +189,14 @@ namespace Garlerex.Servicos.NFe
         internal string NFeGerargImobilizacao(int nItem, double vIBS, double vCBS, double qImobilizado, string uImobilizado)
         {
             // The numbers are written with XElement's invariant formatting, for example 12.5
-            // becomes "12.5" whatever the culture. The outer XElement wraps the inner one as its
-            // copy, so the result is the gImobilizacao element.
-            XElement objDoc = new XElement(
-                new XElement("gImobilizacao",
+            // becomes "12.5" whatever the culture.
+            XElement objDoc = new XElement("gImobilizacao",
                     new XElement("nItem", nItem),
                     new XElement("vIBS", vIBS),
                     new XElement("vCBS", vCBS),
                     new XElement("gControleEstoque",
                         new XElement("qImobilizado", qImobilizado),
-                        new XElement("uImobilizado", uImobilizado))));
+                        new XElement("uImobilizado", uImobilizado)));
 
             return objDoc.ToString();
         }

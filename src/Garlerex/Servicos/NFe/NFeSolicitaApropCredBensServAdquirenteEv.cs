@@ -78,7 +78,7 @@ namespace Garlerex.Servicos.NFe
             msgResulGravacao = "";
             cStat = 0;
 
-            string NFeSolicitarApropCredBensServAdquirenteEv = "";
+            string retornoWSXML = "";
 
             // True stops the call. Path errors only set msgResult and the send goes on.
             if (ValidaNFeSolicitarApropCredBensServAdquirenteEv(ref msgResult, "NFeSolicitarApropCredBensServAdquirenteEv:",
@@ -104,25 +104,25 @@ namespace Garlerex.Servicos.NFe
             }
 
             Util util = new Util();
-            NFeSolicitarApropCredBensServAdquirenteEv = util.ev211150_credBensServicos(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
+            retornoWSXML = util.ev211150_credBensServicos(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor,
                                                                                CNPJCPFAutor, cOrgaoAutor, chaveNFe, dhEvento, nSeqEvento, verAplic, gCredito,
                                                                                ref nProt, ref dProt, ref msgDados, ref msgRetWS, ref cStat, ref msgResult, proxy, usuario, senha, licenca);
             // From here on the ref parameter reports the save: 0 when the file is written or no
             // save is attempted, -1 when writing fails.
             tpAmbcStatGravacao = 0;
             // Without XML or without a protocol number, nothing is saved and "" is returned.
-            if (NFeSolicitarApropCredBensServAdquirenteEv == "" || nProt == "")
+            if (retornoWSXML == "" || nProt == "")
             {
                 dProt = "";
                 return "";
             }
 
-            if (pathXMLRetEvento != "" && !ManipulaArquivos.GravarArquivo(out msgResulGravacao, NFeSolicitarApropCredBensServAdquirenteEv, pathXMLRetEvento))
+            if (pathXMLRetEvento != "" && !ManipulaArquivos.GravarArquivo(out msgResulGravacao, retornoWSXML, pathXMLRetEvento))
             {
                 tpAmbcStatGravacao = -1;
             }
 
-            return NFeSolicitarApropCredBensServAdquirenteEv;
+            return retornoWSXML;
         }
 
 
@@ -182,11 +182,10 @@ namespace Garlerex.Servicos.NFe
         {
             // The values use invariant formatting, for example 3.75 becomes "3.75". The result is
             // a single gCredito element holding nItem, vCredIBS and vCredCBS.
-            XElement objDoc = new XElement(
-                new XElement("gCredito",
+            XElement objDoc = new XElement("gCredito",
                     new XElement("nItem", nItem),
                     new XElement("vCredIBS", vCredIBS),
-                    new XElement("vCredCBS", vCredCBS)));
+                    new XElement("vCredCBS", vCredCBS));
             return objDoc.ToString();
         }
 
