@@ -81,8 +81,8 @@ namespace Garlerex.Servicos.NFe
             }
             
             // The delivery hash is SHA-1 of the 44-digit key followed by the file's Base64 text.
-            string s = vParams.ChaveNFe + fileBase64;
-            s = util.calcSha1(s);
+            string hashTentativaEntrega = vParams.ChaveNFe + fileBase64;
+            hashTentativaEntrega = util.calcSha1(hashTentativaEntrega);
             string time = "";
             // With no DhEvento, the current local time is used. "time" carries seconds and the
             // zone offset, while DhEvento is written back without them, as "yyyy-MM-ddTHH:mm".
@@ -107,7 +107,7 @@ namespace Garlerex.Servicos.NFe
                        ref vParams.MsgDados, ref vParams.MsgRetWS, ref vParams.cStat,
                        ref vParams.MsgResultado, vParams.CNPJAutor, vParams.ChaveNFe, vParams.DhEvento, vParams.NSeqIENFe,
                        vParams.VerAplic, vParams.DhTentativaEntrega, vParams.NroTentativa, vParams.TpMotivo,vParams.Justificativa,
-                       vParams.LatGPS, vParams.LongGPS, s, time,  ref vParams.NroProtocolo, ref vParams.DhProtocolo, vParams.Proxy, vParams.Usuario, 
+                       vParams.LatGPS, vParams.LongGPS, hashTentativaEntrega, time,  ref vParams.NroProtocolo, ref vParams.DhProtocolo, vParams.Proxy, vParams.Usuario, 
                        vParams.Senha, vParams.Licenca);
 
             // Only cStat 135 writes the returned XML to a file. Any other status still returns
@@ -123,7 +123,6 @@ namespace Garlerex.Servicos.NFe
             
             // Any write error appears as MsgRetGravacao and as cStatGravaArq -1 in the returned
             // XML.
-            XmlvParams = "";
             XmlvParams = ConverteToXML(vParams);
             return true;
                       
@@ -193,10 +192,10 @@ namespace Garlerex.Servicos.NFe
             double p;
             tParams vRetParams = new tParams();
 
-            XmlDocument XmlRetorno = new XmlDocument {PreserveWhitespace = true, XmlResolver = null};
-            XmlRetorno.LoadXml(paramsXml);
+            XmlDocument xmlParams = new XmlDocument {PreserveWhitespace = true, XmlResolver = null};
+            xmlParams.LoadXml(paramsXml);
             // The root element is read whether or not an XML declaration comes before it.
-            XmlNode root = XmlRetorno.DocumentElement;
+            XmlNode root = xmlParams.DocumentElement;
             for (int i = 0; i < root.ChildNodes.Count; i++)
             {
                 NodeName = root.ChildNodes[i].Name;
