@@ -67,7 +67,7 @@ namespace NFeGarlerex.Servicos
 
             // A true result stops the call with msgResult explaining why, before the licence or
             // certificate is checked.
-            if (this.ValidaManifestacarPedTransCredCBSEv(
+            if (this.ValidaManifestarPedTransCredCBSEv(
                                         ref msgResult,
                                         "NFeManifestarPedTransCredCBSEv:",
                                         siglaWS,
@@ -156,7 +156,7 @@ namespace NFeGarlerex.Servicos
         /// Returns true when the caller must abort, and msgResultado then carries the message,
         /// prefixed with NOME_FUNCAO.
         /// </summary>
-        private bool ValidaManifestacarPedTransCredCBSEv(ref String msgResultado,
+        private bool ValidaManifestarPedTransCredCBSEv(ref String msgResultado,
                                                        string NOME_FUNCAO,
                                                        string siglaWS,
                                                        string versao,

@@ -67,7 +67,7 @@ namespace NFeGarlerex.Servicos
 
             // A true result stops the call with msgResult set, before the licence or certificate
             // is used.
-            if (this.ValidaManifestacarPedTransCredIBSEv(
+            if (this.ValidaManifestarPedTransCredIBSEv(
                                         ref msgResult,
                                         "NFeManifestarPedTransCredIBSEv:",
                                         siglaWS,
@@ -154,7 +154,7 @@ namespace NFeGarlerex.Servicos
         /// <summary>
         /// Returns true when the caller must abort, with msgResultado prefixed with NOME_FUNCAO.
         /// </summary>
-        private bool ValidaManifestacarPedTransCredIBSEv(ref String msgResultado,
+        private bool ValidaManifestarPedTransCredIBSEv(ref String msgResultado,
                                                        string NOME_FUNCAO,
                                                        string siglaWS,
                                                        string versao,
