@@ -42,7 +42,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             cStat = 0;
 
-            string vProc = "";
+            string retornoWSXML = "";
 
             // This validator returns true to mean "stop", and msgResult then holds the reason.
             if (ValidaImportarALC_ZFMNaoConvertidaIsencaoEv(
@@ -80,7 +80,7 @@ namespace NFeGarlerex.Servicos
             NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
 
-            vProc = util.ev112120_ImpALCZFM(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
+            retornoWSXML = util.ev112120_ImpALCZFM(siglaWS, tpAmbcStatGravacao, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
                                             dhEvento, nSeqEvento, verAplic, gConsumoZFM, ref nProt, ref dProt, ref msgDados, ref msgRetWS,
                                             ref cStat, ref msgResult, proxy, usuario, senha, licenca);
 
@@ -88,7 +88,7 @@ namespace NFeGarlerex.Servicos
             tpAmbcStatGravacao = 0;
 
             // Without both a reply and a protocol number, nothing is saved and dProt is cleared.
-            if (vProc == "" || nProt == "")
+            if (retornoWSXML == "" || nProt == "")
             {
                 dProt = "";
                 return "";
@@ -96,12 +96,12 @@ namespace NFeGarlerex.Servicos
 
             // The reply is returned even when saving fails. Only tpAmbcStatGravacao and
             // msgResulGravacao report the write failure.
-            if (pathXMLRetEvento != "" && !NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgResulGravacao, vProc, pathXMLRetEvento))
+            if (pathXMLRetEvento != "" && !NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgResulGravacao, retornoWSXML, pathXMLRetEvento))
             {
                 tpAmbcStatGravacao = -1;
             }
 
-            return vProc;
+            return retornoWSXML;
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace NFeGarlerex.Servicos
             cStat = 0;
             cStatGravacao = 0;
 
-            string vProc = "";
+            string retornoWSXML = "";
 
             // This validator returns true to mean "stop", and msgResult then holds the reason.
             if (ValidaInformarPagtoEv(
@@ -78,12 +78,12 @@ namespace NFeGarlerex.Servicos
 
             NFe_Util_2G.Util util = new NFe_Util_2G.Util();
 
-            vProc = util.ev112110_informaPagto(siglaWS, tpAmb, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
+            retornoWSXML = util.ev112110_informaPagto(siglaWS, tpAmb, nomeCertificado, versao, tpAutor, CNPJCPFAutor, cOrgaoAutor, chaveNFe,
                                                dhEvento, nSeqEvento, verAplic, ref nProt, ref dProt, ref msgDados, ref msgRetWS,
                                                ref cStat, ref msgResult, proxy, usuario, senha, licenca);
 
             // Without both a reply and a protocol number, nothing is saved and dProt is cleared.
-            if (vProc == "" || nProt == "")
+            if (retornoWSXML == "" || nProt == "")
             {
                 dProt = "";
                 return "";
@@ -91,12 +91,12 @@ namespace NFeGarlerex.Servicos
 
             // The reply is returned even when saving fails. cStatGravacao becomes -1 and
             // msgResulGravacao holds the reason.
-            if (pathXMLRetEvento != "" && !NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgResulGravacao, vProc, pathXMLRetEvento))
+            if (pathXMLRetEvento != "" && !NFeGarlerex.Ferramentas.ManipulaArquivos.GravarArquivo(out msgResulGravacao, retornoWSXML, pathXMLRetEvento))
             {
                 cStatGravacao = -1;
             }
 
-            return vProc;
+            return retornoWSXML;
         }
 
         /// <summary>
