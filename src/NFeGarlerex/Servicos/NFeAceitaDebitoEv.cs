@@ -57,12 +57,12 @@ namespace NFeGarlerex.Servicos
             // Subject is used. If the store returns null, the name stays empty.
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                X509Certificate2 ch = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
+                X509Certificate2 cert = PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
                 if (cStat == (int)ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                     return "";
-                if (ch != null)
+                if (cert != null)
                 {
-                    nomeCertificado = ch.Subject;
+                    nomeCertificado = cert.Subject;
                 }
             }
 

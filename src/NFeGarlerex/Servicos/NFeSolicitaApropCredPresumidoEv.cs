@@ -63,15 +63,15 @@ namespace NFeGarlerex.Servicos
             // passed on by its Subject.
             if (string.IsNullOrEmpty(nomeCertificado))
             {
-                var CertficadoSelecionado = Ferramentas.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
+                var certificadoSelecionado = Ferramentas.PegaCertRepositorX509Store.PegarCertRepositorX509Store(out msgResult, out cStat, nomeCertificado);
                 // -1 is the picker's only failure code, meaning nothing was selected.
                 if (cStat == (int)Ferramentas.ErrosMessagens.CodigoErros.ErroBucandoCertificadoDigital)
                 {
                     return "";
                 }
-                else if (CertficadoSelecionado != null)
+                else if (certificadoSelecionado != null)
                 {
-                    nomeCertificado = CertficadoSelecionado.Subject;
+                    nomeCertificado = certificadoSelecionado.Subject;
                 }
             }
 
