@@ -199,7 +199,7 @@ namespace NFeGarlerex.Servicos
             // XElement writes doubles with invariant formatting and no fixed decimals, so vIBS
             // 10.5 becomes "10.5" and 3.0 becomes "3". The returned text is indented, not on a
             // single line.
-            return new XElement(new XElement("gConsumo",
+            return new XElement("gConsumo",
                                                     new XElement("nItem", nItem),
                                                     new XElement("vIBS", vIBS),
                                                     new XElement("vCBS", vCBS),
@@ -208,7 +208,7 @@ namespace NFeGarlerex.Servicos
                                                         new XElement("uConsumo", uConsumo)),
                                                     new XElement("refNF", refNF),
                                                     new XElement("nItemRefNFe", nItemRefNFe)
-                                                           )).ToString();
+                                                           ).ToString();
         }
     }
 }

@@ -165,8 +165,7 @@ namespace NFeGarlerex.Servicos
                                             string unidade           //Entrada
                                             )
         {
-            return new System.Xml.Linq.XElement(
-                       new System.Xml.Linq.XElement("gConsumo",
+            return new System.Xml.Linq.XElement("gConsumo",
                             new System.Xml.Linq.XElement("nItem", nItem),
                             new System.Xml.Linq.XElement("vIBS", vIBS),
                             new System.Xml.Linq.XElement("vCBS", vCBS),
@@ -174,7 +173,6 @@ namespace NFeGarlerex.Servicos
                                 new System.Xml.Linq.XElement("qtde", qtde),
                                 new System.Xml.Linq.XElement("unidade", unidade)
                             )
-                       )
                     ).ToString();
         }
 

@@ -187,10 +187,7 @@ namespace NFeGarlerex.Servicos
         /// </summary>
         internal string NFeGerargPerecimentoCIF(int nItem, double vIBSgPerecimento , double vCBSgPerecimento,double qPerecimento,string uPerecimento,double vIBS,double vCBS)
         {
-            // Passing an XElement to the XElement constructor makes root a copy of gPerecimento.
-            // ToString therefore yields gPerecimento as the outer element.
-            var root = new XElement(
-                         new XElement("gPerecimento",
+            var root = new XElement("gPerecimento",
                              new XElement("nItem", nItem),
                              new XElement("vIBS", vIBSgPerecimento),
                              new XElement("vCBS", vCBSgPerecimento),
@@ -199,7 +196,6 @@ namespace NFeGarlerex.Servicos
                                  new XElement("uPerecimento", uPerecimento), // unidade quantidade perdida
                             new XElement("vIBS", vIBS),
                             new XElement("vCBS", vCBS)
-                         )
                          )
                      );
             // LINQ to XML writes doubles in invariant format, so 1.5 becomes "1.5" whatever the

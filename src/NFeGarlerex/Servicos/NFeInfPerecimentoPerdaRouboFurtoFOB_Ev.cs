@@ -174,10 +174,7 @@ namespace NFeGarlerex.Servicos
         internal string NFeGerargPerecimentoFOB(int nItem, double vIBS, double vCBS,
                                       double qPerecimento, string uPerecimento)
         {
-            // Wrapping in new XElement copies the element, so gPerecimento is the root of the
-            // string produced.
-            var root = new XElement(
-                        new XElement("gPerecimento",
+            var root = new XElement("gPerecimento",
                             new XElement("nItem", nItem),
                             new XElement("vIBS", vIBS),
                             new XElement("vCBS", vCBS),  
@@ -185,7 +182,6 @@ namespace NFeGarlerex.Servicos
                                 new XElement("qPerecimento",qPerecimento), // Quantidade perdida
                                 new XElement("uPerecimento",uPerecimento) // unidade quantidade perdida
                             )
-                        )
                     );
             // Doubles are written culture-independently, so 2.25 becomes "2.25", and the output is
             // indented.

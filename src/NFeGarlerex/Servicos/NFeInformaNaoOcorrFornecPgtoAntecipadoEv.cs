@@ -166,8 +166,7 @@ namespace NFeGarlerex.Servicos
                                             string uNaoFornecida           //Entrada
                                             )
         {
-            return new System.Xml.Linq.XElement(
-                       new System.Xml.Linq.XElement("gItemNaoFornecido",
+            return new System.Xml.Linq.XElement("gItemNaoFornecido",
                             new System.Xml.Linq.XElement("nItem", nItem),
                             new System.Xml.Linq.XElement("vIBS", vIBS),
                             new System.Xml.Linq.XElement("vCBS", vCBS),
@@ -175,7 +174,6 @@ namespace NFeGarlerex.Servicos
                                 new System.Xml.Linq.XElement("qNaoFornecida", qNaoFornecida),
                                 new System.Xml.Linq.XElement("uNaoFornecida", uNaoFornecida)
                             )
-                       )
                     ).ToString();
         }
 

@@ -171,9 +171,7 @@ namespace NFeGarlerex.Servicos
         /// </summary>
         internal string NFeGerargConsumoComb(int nItem, double vIBS, double vCBS, double qComb,string uComb)
         {
-            // The outer XElement copies gConsumoComb, which becomes the root of the output string.
-            var root = new XElement(
-                            new XElement("gConsumoComb",
+            var root = new XElement("gConsumoComb",
                                 new XElement("nItem", nItem),
                                 new XElement("vIBS", vIBS),
                                 new XElement("vCBS", vCBS),
@@ -181,7 +179,6 @@ namespace NFeGarlerex.Servicos
                                   new XElement("qComb", qComb), // quantidade de combustivel 
                                   new XElement("uComb", uComb) // unidade do combustivel
                                 )
-                            )
                         );
             // Doubles are formatted with the invariant culture, so 10.5 becomes "10.5", and the
             // string is indented.

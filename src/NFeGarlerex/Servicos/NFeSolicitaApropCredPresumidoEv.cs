@@ -161,10 +161,10 @@ namespace NFeGarlerex.Servicos
         internal string NFeGerargCredPres(int nItem, double vBC, string cCredPresgIBS, double pCredPresIBS, double vCredPresIBS,
             string cCredPresgCBS, double pCredPresCBS, double vCredPresCBS)
         {
-            XElement gCredPres = new XElement(new XElement("gCredPres",
+            XElement gCredPres = new XElement("gCredPres",
                 new XElement("nItem", nItem),
                 new XElement("vBC", vBC)
-            ));
+            );
             // With an empty code and zero rate and value the group is left out; for example nItem
             // 1 and vBC 100 with no IBS or CBS data gives just nItem and vBC.
             if (cCredPresgIBS != "" || pCredPresIBS != 0 || vCredPresIBS != 0)
