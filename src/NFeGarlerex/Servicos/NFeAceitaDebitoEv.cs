@@ -41,7 +41,7 @@ namespace NFeGarlerex.Servicos
             msgResult = "";
             msgResulGravacao = "";
             cStat = 0;
-            string XmlRetorno = "";
+            string XmlRetorno;
 
 
             // On a validation failure, msgResult holds the reason and cStat stays 0.

@@ -76,7 +76,7 @@ namespace NFeGarlerex.Servicos
             // tpAutorcStat.
             int tipoAutor = tpAutorcStat;
             tpAutorcStat = 0;
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // This validator returns true when a field fails, which is the inverse of the
             // validators in the query services. Its message is left in msgResult.

@@ -73,7 +73,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             // cStat is a separate out here, so tpAutor can go to the service unchanged.
             cStat = 0;
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // This validator returns true on error, and its message is left in msgResult.
             if (ValidaDestinarConsumoPessoalEv(ref msgResult, "NFeDestinarConsumoPessoalEv:", siglaWS, versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento))

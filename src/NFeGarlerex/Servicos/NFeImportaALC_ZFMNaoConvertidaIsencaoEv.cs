@@ -42,7 +42,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             cStat = 0;
 
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // This validator returns true to mean "stop", and msgResult then holds the reason.
             if (ValidaImportarALC_ZFMNaoConvertidaIsencaoEv(

@@ -72,7 +72,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             cStat = 0;
 
-            string retorEnvEvento = "";
+            string retorEnvEvento;
 
             // The validator returns true when the call must stop, and msgResult already holds the
             // reason. The licence is therefore not checked for input that fails these rules.

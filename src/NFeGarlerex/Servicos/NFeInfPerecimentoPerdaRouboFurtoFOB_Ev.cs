@@ -63,7 +63,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             cStat = 0;
 
-            string retorEnvEvento = "";
+            string retorEnvEvento;
 
             // A true result means stop. The licence and certificate are then not touched.
             if (this.ValidaInfPerecimentoPerdaRouboFurtoFOBEv(ref msgResult, "NFeInfPerecimentoPerdaRouboFurtoFOBEv:", siglaWS, versao, chaveNFe, tpAmbcStatGravacao,

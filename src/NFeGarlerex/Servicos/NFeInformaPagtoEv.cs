@@ -41,7 +41,7 @@ namespace NFeGarlerex.Servicos
             cStat = 0;
             cStatGravacao = 0;
 
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // This validator returns true to mean "stop", and msgResult then holds the reason.
             if (ValidaInformarPagtoEv(

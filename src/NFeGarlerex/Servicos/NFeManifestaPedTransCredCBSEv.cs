@@ -63,7 +63,7 @@ namespace NFeGarlerex.Servicos
             msgResultGravacao = "";
             cStat = 0;
 
-            string retorEnvEvento = "";
+            string retorEnvEvento;
 
             // A true result stops the call with msgResult explaining why, before the licence or
             // certificate is checked.

@@ -64,7 +64,7 @@ namespace NFeGarlerex.Servicos
             msgResulGravacao = "";
             cStat = 0;
 
-            string retorEnvEvento = "";
+            string retorEnvEvento;
 
             // A true result stops the call with msgResult already set.
             if (this.ValidaNFeSolicitarApropCredCombustivelEv(ref msgResult, "NFeSolicitarApropCredCombustivelEv:", siglaWS, versao, chaveNFe, tpAmbcStatGravacao,

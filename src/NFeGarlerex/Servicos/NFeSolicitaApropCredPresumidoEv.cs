@@ -40,7 +40,7 @@ namespace NFeGarlerex.Servicos
             msgResult = "";
             msgResulGravacao = "";
             cStat = 0;
-            string retorno = "";
+            string retorno;
 
             // The helper returns true only for blocking errors; a bad save path or missing
             // directory still returns false, so the request goes ahead.
