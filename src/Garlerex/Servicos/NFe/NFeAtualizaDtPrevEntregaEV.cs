@@ -97,7 +97,7 @@ namespace Garlerex.Servicos.NFe
             msgResult = "";
             cStatGravacao = 0;
             cStat = 0;
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // The validator returns true only for a missing sigla, missing versao, a key that is
             // not 44 characters or an ambiente other than 1 or 2. Path problems set msgResult but

@@ -83,7 +83,7 @@ namespace Garlerex.Servicos.NFe
             msgResult = "";
             msgResulGravacao = "";
             cStat = 0;
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // True stops the call. Path errors only set msgResult and the send goes on.
             if (ValidaNFeImobilizarItem(ref msgResult, "NFeImobilizarItemEv:", siglaWS, versao, chaveNFe, tpAmbcStatGravacao, pathXMLRetEvento)) return "";

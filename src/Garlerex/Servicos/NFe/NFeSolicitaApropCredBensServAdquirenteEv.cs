@@ -78,7 +78,7 @@ namespace Garlerex.Servicos.NFe
             msgResulGravacao = "";
             cStat = 0;
 
-            string retornoWSXML = "";
+            string retornoWSXML;
 
             // True stops the call. Path errors only set msgResult and the send goes on.
             if (ValidaNFeSolicitarApropCredBensServAdquirenteEv(ref msgResult, "NFeSolicitarApropCredBensServAdquirenteEv:",
