@@ -42,10 +42,9 @@ namespace NFeGarlerex.Servicos
                     return false;
             }
 
-            string lerArquivo = File.ReadAllText(pathCompletoXMLAssinar);
+            string conteudoArquivo = File.ReadAllText(pathCompletoXMLAssinar);
 
-            string xmlRetornoAsinadoAux = util.Assinar(lerArquivo, tagAssinar, nomeCertificado, ref cStat, ref msgResultado);
-            xmlRetornoAssinado = xmlRetornoAsinadoAux;
+            xmlRetornoAssinado = util.Assinar(conteudoArquivo, tagAssinar, nomeCertificado, ref cStat, ref msgResultado);
 
             // Only code 5300 with a non-empty result counts as a successful signature; otherwise
             // the source file is left untouched.

@@ -44,13 +44,13 @@ namespace NFeGarlerex.Servicos
                     return false;
             }
 
-            string lerArquivo = File.ReadAllText(arquivoXMLPathOrigem);
+            string conteudoArquivo = File.ReadAllText(arquivoXMLPathOrigem);
             // Reset so a code left by the certificate lookup cannot be mistaken for the signing
             // result.
             cStat = 0;
 
             //Assinando NFCe
-            xmlAssinado = util.AssinarNFCe400(lerArquivo, NomeCertificado, idToken, CSC, versaoQRCode, URLConsulta, urlChave, indSinc, ref cStat, ref msgResultado, ref lote, ref urlNFCe);
+            xmlAssinado = util.AssinarNFCe400(conteudoArquivo, NomeCertificado, idToken, CSC, versaoQRCode, URLConsulta, urlChave, indSinc, ref cStat, ref msgResultado, ref lote, ref urlNFCe);
             // Only 5300 triggers the overwrite; with any other code the method still returns true
             // and the caller must read cStat.
             if (cStat == 5300)
