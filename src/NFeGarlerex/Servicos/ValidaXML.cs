@@ -20,11 +20,10 @@ namespace NFeGarlerex.Servicos
             if (!ValidarValidarXML(ref msgResultado, arquivoPath))
                 return false;
 
-            // Despite the name, pathXML holds the file contents, not a path.
-            string pathXML = File.ReadAllText(arquivoPath);
+            string conteudoXML = File.ReadAllText(arquivoPath);
 
             var util = new NFe_Util_2G.Util();
-            cStat = util.ValidaXML(pathXML, tipoXML, ref msgResultado, ref qtdeErros, ref errosXML);
+            cStat = util.ValidaXML(conteudoXML, tipoXML, ref msgResultado, ref qtdeErros, ref errosXML);
             return true;
         }
 
