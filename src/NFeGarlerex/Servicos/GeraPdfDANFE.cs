@@ -51,7 +51,7 @@ namespace NFeGarlerex.Servicos
 
             return true;
         }
-        private Boolean ValidarGerarPdfDANFE(ref string msgResultado, string pathCompletoXMLAssinar, string quadroRecibo, string quadroFatura, string quadroISSQN, string separadorItem)
+        private Boolean ValidarGerarPdfDANFE(ref string msgResultado, string arquivoXMLPathOrigem, string quadroRecibo, string quadroFatura, string quadroISSQN, string separadorItem)
         {
             // The options are compared case-insensitively.
             if (quadroRecibo.ToUpper() != "S" && quadroRecibo.ToUpper() != "I")
@@ -75,9 +75,9 @@ namespace NFeGarlerex.Servicos
                 msgResultado = "NFeGeraDANFe: parâmetro sSeparadorItem não foi informado ou é inválido. Deve ser informado 'L', 'T', 'B' ou 'Z'.";
                 return true;
             }
-            if (string.IsNullOrEmpty(pathCompletoXMLAssinar) || !File.Exists(pathCompletoXMLAssinar))
+            if (string.IsNullOrEmpty(arquivoXMLPathOrigem) || !File.Exists(arquivoXMLPathOrigem))
             {
-                msgResultado = "NFeGeraDANFe: Arquivo " + pathCompletoXMLAssinar + " não localizado!";
+                msgResultado = "NFeGeraDANFe: Arquivo " + arquivoXMLPathOrigem + " não localizado!";
                 return true;
             }
 
