@@ -65,8 +65,7 @@ namespace NFeGarlerex.Servicos
 
                 // The source file must be the same signed XML that was sent, or the digest
                 // comparison fails.
-                string arquivoXMLForcaXMLUTF8 = System.IO.File.ReadAllText(arquivoXMLPathOrigem);
-                if (!VerificaAssinaturaXML(msgRetWSTxt, "digVal", "infProt", arquivoXMLForcaXMLUTF8, "DigestValue", "Reference", ref msgResultado, ref cStat))
+                if (!VerificaAssinaturaXML(msgRetWSTxt, "digVal", "infProt", System.IO.File.ReadAllText(arquivoXMLPathOrigem), "DigestValue", "Reference", ref msgResultado, ref cStat))
                     return "";
             }
 
@@ -114,8 +113,8 @@ namespace NFeGarlerex.Servicos
         private bool VerificaAssinaturaXML(string XMLProtocolo, string tagXMLProtocolo, string tagPaiProtocolo,
             string XML, string tagXML, string tagPaiXML, ref string msgResultado, ref int cStat)
         {
-            string valorDigestValue = Ferramentas.ManipulaXML.BuscaConteudoTag(XMLProtocolo, tagXMLProtocolo, tagPaiProtocolo).ToString();
-             string valorDigestValueXML = Ferramentas.ManipulaXML.BuscaConteudoTag(XML, tagXML, tagPaiXML).ToString();
+            string valorDigestValue = Ferramentas.ManipulaXML.BuscaConteudoTag(XMLProtocolo, tagXMLProtocolo, tagPaiProtocolo);
+             string valorDigestValueXML = Ferramentas.ManipulaXML.BuscaConteudoTag(XML, tagXML, tagPaiXML);
 
             if (valorDigestValue != valorDigestValueXML)
             {
