@@ -53,7 +53,7 @@ namespace NFeGarlerex.Servicos
             }
 
             //Validações básicas
-            if (!ValidarEnviaECONFNFe("NFeEnviaECONF:", ref retMsgResultado, versao, tpAmb, siglaWS, chNFe, pathArqXMLRetorno, detPag, nSeqECONF))
+            if (!ValidarEnviarECONFNFe("NFeEnviaECONF:", ref retMsgResultado, versao, tpAmb, siglaWS, chNFe, pathArqXMLRetorno, detPag, nSeqECONF))
                 return false;
 
             NFe_Util_2G.Util Biblioteca = new NFe_Util_2G.Util();
@@ -83,7 +83,7 @@ namespace NFeGarlerex.Servicos
         /// Returns true when every check passes. Checks run in order and the first failure sets
         /// msgResultado.
         /// </summary>
-        private bool ValidarEnviaECONFNFe(string nomeFuncao, ref string msgResultado, string versao, int tipoAmbiente, string siglaWS, string chaveNFe, string pathArqXMLRetorno, string detPag, int nSeqECONF)
+        private bool ValidarEnviarECONFNFe(string nomeFuncao, ref string msgResultado, string versao, int tipoAmbiente, string siglaWS, string chaveNFe, string pathArqXMLRetorno, string detPag, int nSeqECONF)
         {
             if (string.IsNullOrEmpty(versao))
             {

@@ -93,7 +93,7 @@ namespace NFeGarlerex.Servicos
             return true;
         }
 
-        private bool ValidarEnviarManDest(string NOME_FUNCAO, ref string msgResultado, string siglaWS, string versao, int tipoAmbiente, string chaveNFe, string CNPJjAutor, string tpEvento, string justificativa, string arquivoXMLRet, string arquivoXMLPedido, out int cStat, int seqEvento)
+        private bool ValidarEnviarManDest(string NOME_FUNCAO, ref string msgResultado, string siglaWS, string versao, int tipoAmbiente, string chaveNFe, string CNPJAutor, string tpEvento, string justificativa, string arquivoXMLRet, string arquivoXMLPedido, out int cStat, int seqEvento)
         {
             cStat = 0;
             if (string.IsNullOrEmpty(siglaWS))
@@ -120,7 +120,7 @@ namespace NFeGarlerex.Servicos
                 cStat = -5;
                 return true;
             }
-            if (string.IsNullOrEmpty(CNPJjAutor))
+            if (string.IsNullOrEmpty(CNPJAutor))
             {
                 msgResultado = NOME_FUNCAO + " o CNPJ/CPF é inválido, ou está em branco.";
                 cStat = -6;

@@ -30,7 +30,7 @@ namespace NFeGarlerex.Servicos
             proxy = proxy.Trim();
             licenca = licenca.Trim();
 
-            if (!ValidarNFeEnviarCanCENFE(ref msgResultado, versao, tipoAmbiente, siglaWS, chaveNFe, nroCENFe, pathArqXMLRetorno))
+            if (!ValidarNFeEnviarCancCENFE(ref msgResultado, versao, tipoAmbiente, siglaWS, chaveNFe, nroCENFe, pathArqXMLRetorno))
             {
                 return "";
             }
@@ -67,7 +67,7 @@ namespace NFeGarlerex.Servicos
             return vProc;
         }
 
-        private bool ValidarNFeEnviarCanCENFE(ref string msgResultado, string versao, int tipoAmbiente, string siglaWS, string chaveNFe
+        private bool ValidarNFeEnviarCancCENFE(ref string msgResultado, string versao, int tipoAmbiente, string siglaWS, string chaveNFe
             , int nroCancCE, string pathArqXMLRetorno)
         {
             if (String.IsNullOrEmpty(versao))
