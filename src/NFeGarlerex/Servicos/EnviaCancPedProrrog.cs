@@ -104,7 +104,7 @@ namespace NFeGarlerex.Servicos
         }
         
         private bool ValidarEnviarCancPedProrrog(ref string msgResultado, string siglaWS, string versao, int tipoAmbiente
-                                            , string pathXMLAutorizado, string chaveNFe, string tpEvento, int nSeqEvento
+                                            , string arquivoRetorno, string chaveNFe, string tpEvento, int nSeqEvento
                                             , string idPedidoCancelado, int textoAcentuado, string nProt)
         {
             if (string.IsNullOrEmpty(siglaWS))
@@ -124,7 +124,7 @@ namespace NFeGarlerex.Servicos
             }
             // The file named by ArquivoRetorno is mandatory here, unlike the CC-e, where it is
             // optional.
-            if (string.IsNullOrEmpty(pathXMLAutorizado) || !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(pathXMLAutorizado)))
+            if (string.IsNullOrEmpty(arquivoRetorno) || !System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(arquivoRetorno)))
             {
                 msgResultado = "NFeEnviaCancPedProrrog: o diretorio informado no parâmetro 'sArquivoRetorno' não é válido ou não foi informado.";
                 return true;
