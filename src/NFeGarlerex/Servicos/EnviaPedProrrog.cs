@@ -84,7 +84,6 @@ namespace NFeGarlerex.Servicos
             }
 
             //Faz o envio do pedido
-            vParams.xmlRetornoAutorizado = "";
             vParams.xmlRetornoAutorizado = util.EnviaPedProrrog(vParams.siglaWS, vParams.tipoAmbiente, vParams.nomeCertificado,vParams.versao, ref vParams.msgDados, ref vParams.msgRetWS,ref vParams.cStat, ref vParams.msgResultado, vParams.chaveNFe, vParams.nProt, vParams.itensPedido, vParams.tpEvento, vParams.textoAcentuado, vParams.nroSeq, vParams.dataEvento,ref vParams.retNroProtocolo, ref vParams.retDhProtocolo, vParams.proxy, vParams.usuario, vParams.senha, vParams.licenca);
 
             // The reply XML is saved only for status 135, and only when it is not empty. If the
@@ -104,7 +103,7 @@ namespace NFeGarlerex.Servicos
         /// The result is inverted: true means invalid. Only the first failing rule sets
         /// msgResultado. A null chaveNFe or nProt is rejected like a blank one.
         /// </summary>
-        private Boolean ValidarEnviarPedProrrog(ref string msgResultado, string siglaWS, string versao, Int32 tipoAmbiente, string pathXMLAutorizado, string chaveNFe,  string tpEvento, Int32 nSeqEvento, Int32 textoAcentuado, string nProt, string itensPedido)
+        private Boolean ValidarEnviarPedProrrog(ref string msgResultado, string siglaWS, string versao, Int32 tipoAmbiente, string arquivoRetorno, string chaveNFe,  string tpEvento, Int32 nSeqEvento, Int32 textoAcentuado, string nProt, string itensPedido)
         {
             if (string.IsNullOrEmpty(siglaWS))
             {
@@ -123,7 +122,7 @@ namespace NFeGarlerex.Servicos
             }
             // arquivoRetorno is a full file path. Only its directory has to exist; the file is
             // created later.
-            if (string.IsNullOrEmpty(pathXMLAutorizado) || !Directory.Exists(Path.GetDirectoryName(pathXMLAutorizado)))
+            if (string.IsNullOrEmpty(arquivoRetorno) || !Directory.Exists(Path.GetDirectoryName(arquivoRetorno)))
             {
                 msgResultado = "NFeEnviaPedProrrog: o diretorio informado no parâmetro 'sArquivoRetorno' não é válido ou não foi informado.";
                 return true;
