@@ -87,19 +87,17 @@ namespace NFeGarlerex.Servicos
 
             // The hash is SHA-1 over the 44-character key followed directly by the base64 text of
             // the proof file.
-            string chave = vParams.ChaveNFe + base64;
-            chave = util.calcSha1(chave);
+            string hashComprovante = util.calcSha1(vParams.ChaveNFe + base64);
 
             string vProc;
 
             // This is local time with its UTC offset, for example "...T14:05:09-03:00". It goes
             // with the hash, while vParams.DhEvento is sent separately as the event time.
-            DateTime agora = DateTime.Now;
-            string dhEvento = agora.ToString("yyyy-MM-ddTHH:mm:sszzz");
+            string dhHashComprovante = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
 
             vProc = util.EnviaCENFE(vParams.SiglaWS, vParams.TipoAmbiente, vParams.NomeCertificado, vParams.Versao, ref vParams.MsgDados, ref vParams.MsgRetWS
                 , ref vParams.cStat, ref vParams.MsgResultado, vParams.ChaveNFe, vParams.DhEvento, vParams.NroCENFe, vParams.VerAplic,
-                vParams.DhEntrega, vParams.NDoc, vParams.xNome, vParams.LatGPS, vParams.LongGPS, chave, dhEvento, ref vParams.NroProtocolo, ref vParams.DhProtocolo,
+                vParams.DhEntrega, vParams.NDoc, vParams.xNome, vParams.LatGPS, vParams.LongGPS, hashComprovante, dhHashComprovante, ref vParams.NroProtocolo, ref vParams.DhProtocolo,
                 vParams.Proxy, vParams.Usuario, vParams.Senha, vParams.Licenca);
 
             // Only 135 continues to the file write. This status overwrites the one left by
@@ -192,14 +190,14 @@ namespace NFeGarlerex.Servicos
             XmlDocument xDoc = new XmlDocument();
             xDoc.PreserveWhitespace = true;
             xDoc.LoadXml(paramsXml);
-            XmlNode nodeB = xDoc.DocumentElement;
+            XmlNode rootNode = xDoc.DocumentElement;
 
-            for (int i = 0; i < nodeB.ChildNodes.Count; i++)
+            for (int i = 0; i < rootNode.ChildNodes.Count; i++)
             {
                 // Unknown element names are ignored. Missing elements leave null strings and
                 // zeros, and a failed number parse also keeps 0.
-                nome = nodeB.ChildNodes[i].Name;
-                valor = nodeB.ChildNodes[i].InnerText.Trim();
+                nome = rootNode.ChildNodes[i].Name;
+                valor = rootNode.ChildNodes[i].InnerText.Trim();
 
                 switch (nome)
                 {
