@@ -47,7 +47,7 @@ namespace NFeGarlerex.Servicos
             char[] delim = new char[] { ';', ',' };
             string[] anexos = anexo.Split(delim, StringSplitOptions.RemoveEmptyEntries);
             string[] emailsDestinatarios = emailsDestinatario.Split(delim, StringSplitOptions.RemoveEmptyEntries);
-            string[] emailsBCCs = emailsBCC.Trim().Split(delim, StringSplitOptions.RemoveEmptyEntries);
+            string[] emailsBCCs = emailsBCC.Split(delim, StringSplitOptions.RemoveEmptyEntries);
 
             // Validar dados passados por parâmetro
             if (ValidarEnviarEmailV2(ref msgResultado, emailRemetente, emailsDestinatarios, emailsBCCs, assunto, mensagem, anexos, smtpCliente, smtpPorta, smtpUsuario, smtpSenha, tipoCriptografia, out cStat, cnpjcpf))
