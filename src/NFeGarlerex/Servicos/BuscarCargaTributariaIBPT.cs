@@ -92,7 +92,7 @@ namespace NFeGarlerex.Servicos
                     new KeyValuePair<string, string>("ex", codExcecaoNCM),
                     new KeyValuePair<string, string>("descricao", descricao),
                     new KeyValuePair<string, string>("unidadeMedida", unidade),
-                    new KeyValuePair<string, string>("valor", valor.ToString()),
+                    new KeyValuePair<string, string>("valor", valor),
                     new KeyValuePair<string, string>("gtin", gtin)
                 });
 
@@ -116,14 +116,14 @@ namespace NFeGarlerex.Servicos
 
                 try
                 {
-                    int nTen = 1;
+                    int tentativa = 1;
 
                     // Retries only on 5xx; nTentativa is the total attempt count, so 0 or 1 means
                     // a single request. With 3 attempts the waits are 5 s before the second and
                     // third.
                     do
                     {
-                        if (nTen > 1)
+                        if (tentativa > 1)
                         {
                             Thread.Sleep(5000);
                         }
@@ -139,21 +139,18 @@ namespace NFeGarlerex.Servicos
 
                         // The last 5xx response is kept undisposed so its body can be read after
                         // the loop.
-                        if (cStat >= 500 && cStat <= 599 && nTen < nTentativa)
+                        if (cStat >= 500 && cStat <= 599 && tentativa < nTentativa)
                         {
                             response.Dispose();
                         }
 
                         request.Dispose();
-                        nTen++;
+                        tentativa++;
 
-                    } while (cStat >= 500 && cStat <= 599 && nTen <= nTentativa);
+                    } while (cStat >= 500 && cStat <= 599 && tentativa <= nTentativa);
 
                     //tratando retorno do XML solicitado
-                    System.Threading.Tasks.Task<string> contentJsonResp = response.Content.ReadAsStringAsync();
-                    _ = contentJsonResp.Result;
-
-                    retXml = contentJsonResp.Result;
+                    retXml = response.Content.ReadAsStringAsync().Result;
 
                     if (response.IsSuccessStatusCode)
                     {
