@@ -83,19 +83,18 @@ namespace NFeGarlerex.Servicos
 
                         result = jss.Serialize(dict);
 
-                        ConverteJsonParaXml conversor = new ConverteJsonParaXml();
                         dadosEmpresa = ConverteJsonParaXml.ConverterJsonParaXml(result);
 
                         // If the XML has no sCnpj element, IndexOf returns -1, Substring throws,
                         // and the general catch reports code -2.
                         int indexIni = dadosEmpresa.IndexOf("<sCnpj>");
                         int indexEnd = dadosEmpresa.IndexOf("</sCnpj>");
-                        string aux01 = dadosEmpresa.Substring(indexIni + 7, indexEnd - indexIni - 7);
+                        string cnpjFormatado = dadosEmpresa.Substring(indexIni + 7, indexEnd - indexIni - 7);
                         //Apagar caracteres especiais
-                        string aux02 = TrataDados.RetornaApenasNumeros(aux01);
+                        string cnpjApenasNumeros = TrataDados.RetornaApenasNumeros(cnpjFormatado);
                         // Replace changes every occurrence of the formatted CNPJ text in the XML,
                         // not only the one in sCnpj.
-                        dadosEmpresa = dadosEmpresa.Replace(aux01, aux02);
+                        dadosEmpresa = dadosEmpresa.Replace(cnpjFormatado, cnpjApenasNumeros);
 
                         msgRetorno = "Consultar realizada com sucesso.";
 
