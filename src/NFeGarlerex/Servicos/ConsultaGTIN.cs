@@ -99,28 +99,28 @@ namespace NFeGarlerex.Servicos
 
                 msgRetDadosWs = resposta.Result.Body.nfeResultMsg.InnerXml;
 
-                XmlDocument aux = new XmlDocument();
-                aux.LoadXml(resposta.Result.Body.nfeResultMsg.OuterXml);
-                XmlNodeList elemLista = aux.GetElementsByTagName("cStat");
+                XmlDocument xmlResposta = new XmlDocument();
+                xmlResposta.LoadXml(resposta.Result.Body.nfeResultMsg.OuterXml);
+                XmlNodeList elemLista = xmlResposta.GetElementsByTagName("cStat");
                 cStat = int.Parse(elemLista[0].InnerText);
 
-                elemLista = aux.GetElementsByTagName("xMotivo");
+                elemLista = xmlResposta.GetElementsByTagName("xMotivo");
                 msgRetLiteral = elemLista[0].InnerText;
 
                 //retorno com sucesso
                 //  solicitação processada
                 if (cStat == 9490)
                 {
-                    elemLista = aux.GetElementsByTagName("dhResp");
+                    elemLista = xmlResposta.GetElementsByTagName("dhResp");
                     dhResp = elemLista[0].InnerText;
 
-                    elemLista = aux.GetElementsByTagName("xProd");
+                    elemLista = xmlResposta.GetElementsByTagName("xProd");
                     xProduto = elemLista[0].InnerText;
 
-                    elemLista = aux.GetElementsByTagName("NCM");
+                    elemLista = xmlResposta.GetElementsByTagName("NCM");
                     NCM = elemLista[0].InnerText;
 
-                    elemLista = aux.GetElementsByTagName("CEST");
+                    elemLista = xmlResposta.GetElementsByTagName("CEST");
                     int i = 0;
                     // Every CEST element in the reply is read in order: the first three fill CEST,
                     // CEST2 and CEST3, and any beyond the third are ignored.
